@@ -1,0 +1,9 @@
+namespace FenvaRen.DA.Core.DAL.Models
+{
+    public enum LoginStatus
+    {
+        UsernameOrPasswordNotValid,
+        Fail,
+        Success
+    };
+}

@@ -1,0 +1,86 @@
+using FenvaRen.Core.MainCommon.API;
+using FenvaRen.DA.Core.DAL;
+using FenvaRen.DA.Core.DAL.Models;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using System.Data.Entity;
+
+namespace FenvaRen.DA.Helpers
+{
+    public class ApiHelpers
+    {
+        private static ApiHelpers _instance;
+        public static ApiHelpers Instance => _instance ?? (_instance = new ApiHelpers());
+
+        /// <summary>
+        /// Returns true only when a stored account for the current user signs in again; a failed
+        /// sign-in publishes "ShowLogin" and returns false.
+        /// </summary>
+        private async Task<bool> CheckLoginStatus<T>(IEventAggregator eventAggregator, T result) where T : IApiResult
+        {
+            // Without an event aggregator no re-login is tried, so the caller just gets false.
+            if (result.StatusCode == HttpStatusCode.Unauthorized && eventAggregator != null)
+            {
+                using (var dbContext = new CALREVIODbContext())
+                {
+                    var user = dbContext.Accounts.SingleOrDefault(a => a.AccountId == App.CurrentUser.UserInfo.ID);
+
+                    if (user != null)
+                    {
+                        LoginStatus loginStatus = await new AccountHelpers().LoginUserOnApi(user);
+
+                        // A missing account gives false without showing the login screen.
+                        if (loginStatus == LoginStatus.Failed)
+                        {
+                            eventAggregator?.PublishOnCurrentThread("ShowLogin");
+                        }
+                        else
+                        {
+                            dbContext.SaveChanges();
+
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        private async Task<T> ProcessAsyncResult<T>(IEventAggregator eventAggregator, Task<T> task) where T : IApiResult
+        {
+            T result = await task;
+
+            // Only an unauthorized failure goes on to the re-login step; every other outcome
+            // returns unchanged.
+            if (result.IsSuccess || result.StatusCode != HttpStatusCode.Unauthorized)
+            {
+                return result;
+            }
+
+            if (await CheckLoginStatus(eventAggregator, result))
+            {
+                return await task;
+            }
+
+            return result;
+        }
+
+        public async Task<T> ProcessGetAsyncResult<T>(IEventAggregator eventAggregator, string action, string authToken = null) where T : IApiResult
+        {
+            // Every request carries the current UI culture.
+            var task = ZENRATORApi.Instance.GetAsync<T>(action, LanguageResourcesManager.Instance.GetCurrentCulture(), authToken);
+
+            return await ProcessAsyncResult(eventAggregator, task);
+        }
+
+        public async Task<T> ProcessPostAsyncResult<T, M>(IEventAggregator eventAggregator, string action, M data, string authToken = null) where T : IApiResult
+        {
+            var task = ZENRATORApi.Instance.PostAsync<T, M>(action, data, LanguageResourcesManager.Instance.GetCurrentCulture(), authToken);
+
+            return await ProcessAsyncResult(eventAggregator, task);
+        }
+    }
+}

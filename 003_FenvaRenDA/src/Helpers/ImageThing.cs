@@ -1,0 +1,77 @@
+using iTextSharp.text;
+using iTextSharp.text.html.simpleparser;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace FenvaRen.DA.Helpers
+{
+    public class ImageThing : IImageProvider
+    {
+        private iTextSharp.text.Document MainDoc;
+
+        public ImageThing(iTextSharp.text.Document doc)
+        {
+            MainDoc = doc;
+        }
+
+        Image IImageProvider.GetImage(string src, IDictionary<string, string> attrs, ChainedProperties chain, IDocListener doc)
+        {
+            var img = iTextSharp.text.Image.GetInstance(src);
+
+            if (img == null)
+                return null;
+
+            float pageWidth = MainDoc.PageSize.Width - (MainDoc.LeftMargin + MainDoc.RightMargin);
+            float pageHeight = MainDoc.PageSize.Height - (MainDoc.TopMargin + MainDoc.BottomMargin);
+
+            int width, height;
+            var gotIt = false;
+
+            // if there is no attribute, the image can't be resized from it
+            var totalNumAttrs = attrs.Count();
+            if (totalNumAttrs > 0)
+            {
+                // check if there is scaling applied through the style attribute
+                var attrStyle = attrs.FirstOrDefault(c => c.Key == "style");
+                if (attrStyle.Key != null)
+                {
+                    var val = attrStyle.Value;
+                    var indexOfHeight = val.IndexOf("height: ") + 8; // length of "height: "
+                    var heightPx = val.IndexOf("px;");
+                    gotIt = int.TryParse(val.Substring(indexOfHeight, heightPx - indexOfHeight), out height);
+
+                    if (gotIt)
+                    {
+                        // skip past the height value and its "px;" to read the width
+                        val = val.Substring(heightPx + 3);
+                        var indexOfWidth = val.IndexOf("width: ") + 7; // length of "width: "
+                        var widthPx = val.IndexOf("px;");
+
+                        gotIt = int.TryParse(val.Substring(indexOfWidth, widthPx - indexOfWidth), out width);
+
+                        // use the styled size when it fits the page, otherwise fit the image to the page
+                        if (gotIt && height < pageHeight && width < pageWidth)
+                        {
+                            img.ScaleToFit(width, height);
+                        }
+                        else if (img.Width > pageWidth || img.Height > pageHeight) // image is too big for page
+                        {
+                            img.ScaleToFit(pageWidth, pageHeight);
+                        }
+                    }
+                }
+            }
+
+            // no styled dimensions were found
+            if (!gotIt)
+            {
+                if (img.Width > pageWidth || img.Height > pageHeight) // image is too big for page
+                {
+                    img.ScaleToFit(pageWidth, pageHeight);
+                }
+            }
+            
+            return img;
+        }
+    }
+}
