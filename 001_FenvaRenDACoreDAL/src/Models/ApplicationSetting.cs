@@ -1,7 +1,16 @@
+using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
 namespace FenvaRen.DA.Core.DAL.Models
 {
+    public class ApplicationSetting
+    {
+        [Key]
+        public string Key { get; set; }
+
+        public string Value { get; set; }
+    }
+
     public class ApplicationSettingUtils
     {
         public static string Get(ApplicationSettingsKeys key)

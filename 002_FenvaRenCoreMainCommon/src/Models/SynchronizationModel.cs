@@ -1,5 +1,5 @@
 using FenvaRen.Core.MainCommon.API.Objects;
-using FenvaRen.Core.MainCommon.Utilities.Helpers;
+using static FenvaRen.Core.MainCommon.Utilities.Helpers;
 using System;
 using System.Collections.Generic;
 using FenvaRen.Core.MainCommon.Db;
