@@ -266,48 +266,51 @@ namespace FenvaRen.DA
 
         private void InitializeAutoMapper()
         {
+            Mapper.Initialize(cfg =>
+            {
             // DTO Objects -> DataModel conversion
-            Mapper.CreateMap<account, Account>()
+            cfg.CreateMap<account, Account>()
                 .ForMember(dest => dest.AccountId, opt => opt.MapFrom(src => src.Id))
                 .ForMember(dest => dest.FirstName, opt => opt.MapFrom(src => src.GivenName))
                 .ForMember(dest => dest.LastName, opt => opt.MapFrom(src => src.Surname));
-            Mapper.CreateMap<Account, account>()
+            cfg.CreateMap<Account, account>()
                 .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.AccountId))
                 .ForMember(dest => dest.GivenName, opt => opt.MapFrom(src => src.FirstName))
                 .ForMember(dest => dest.Surname, opt => opt.MapFrom(src => src.LastName));
             // int.Parse throws on a null or non-numeric parent, so one such book fails its whole
             // mapping.
-            Mapper.CreateMap<book, Book>()
+            cfg.CreateMap<book, Book>()
                 .ForMember(dest => dest.ProductId, opt => opt.MapFrom(src => src.id))
                 .ForMember(dest => dest.Version, opt => opt.MapFrom(src => src.bookVersion))
                 .ForMember(dest => dest.Parent, opt => opt.MapFrom(src => int.Parse(src.parent)));
-            Mapper.CreateMap<FenvaRen.Core.MainCommon.Db.BookHtmlPage, Core.DAL.Models.BookHtmlPage>() // Conversion from class in common project to main project
+            cfg.CreateMap<FenvaRen.Core.MainCommon.Db.BookHtmlPage, Core.DAL.Models.BookHtmlPage>() // Conversion from class in common project to main project
                 .ForMember(dest => dest.BookHtmlPageId, opt => opt.MapFrom(src => src.Id));
-            Mapper.CreateMap<FenvaRen.Core.MainCommon.Db.BookStyleSheet, Core.DAL.Models.BookStyleSheet>() // Conversion from class in common project to main project
+            cfg.CreateMap<FenvaRen.Core.MainCommon.Db.BookStyleSheet, Core.DAL.Models.BookStyleSheet>() // Conversion from class in common project to main project
                 .ForMember(dest => dest.BookStyleSheetId, opt => opt.MapFrom(src => src.Id));
-            Mapper.CreateMap<popupSettings, EPubPopupSetting>();
+            cfg.CreateMap<popupSettings, EPubPopupSetting>();
 
-            Mapper.CreateMap<position, Marking>()
+            cfg.CreateMap<position, Marking>()
                  .ForMember(dest => dest.CharIndexStart, opt => opt.MapFrom(src => src.startIndex))
                  .ForMember(dest => dest.CharIndexEnd, opt => opt.MapFrom(src => src.endIndex))
                  .ForMember(dest => dest.ProductVersion, opt => opt.MapFrom(src => src.version))
                  .ForMember(dest => dest.SelectionParentOuterHtml, opt => opt.MapFrom(src => src.selectionParentOuterHtml))
                  .ForMember(dest => dest.GroupId, opt => opt.MapFrom(src => src.groupId));
 
-            Mapper.CreateMap<Marking, position>()
+            cfg.CreateMap<Marking, position>()
                  .ForMember(dest => dest.startIndex, opt => opt.MapFrom(src => src.CharIndexStart))
                  .ForMember(dest => dest.endIndex, opt => opt.MapFrom(src => src.CharIndexEnd))
                  .ForMember(dest => dest.version, opt => opt.MapFrom(src => src.ProductVersion))
                  .ForMember(dest => dest.selectionParentOuterHtml, opt => opt.MapFrom(src => src.SelectionParentOuterHtml))
                  .ForMember(dest => dest.groupId, opt => opt.MapFrom(src => src.GroupId));
 
-            Mapper.CreateMap<position, EPubActivityHistory>();
-            Mapper.CreateMap<EPubActivityHistory, position>();
+            cfg.CreateMap<position, EPubActivityHistory>();
+            cfg.CreateMap<EPubActivityHistory, position>();
 
-            Mapper.CreateMap<EPubPopupSetting, popupSettings>();
+            cfg.CreateMap<EPubPopupSetting, popupSettings>();
 
-            Mapper.CreateMap<Book, book>()
+            cfg.CreateMap<Book, book>()
                  .ForMember(dest => dest.id, opt => opt.MapFrom(src => src.ProductId));
+            });
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.DataClasses;
 using FenvaRen.DA.Events;
-using FenvaRen.DA.Extensions;
 using FenvaRen.DA.Helpers;
 using FenvaRen.DA.Screens.AvailableBooks;
 using FenvaRen.DA.Screens.BookView;
@@ -37,6 +36,7 @@ namespace FenvaRen.DA
         , IHandle<HasUndoEvent>
         , IHandle<HasRedoEvent>
         , IHandle<CheckForUpdatesWindowVisibleEvent>
+        , IHandle<IsWindowEnabledEvent>
     {
         private readonly IWindowManager _windowManager;
         private string eReaderUrl = ConfigurationManager.AppSettings["eReaderWebApplicationUrl"]; 
@@ -375,7 +375,7 @@ namespace FenvaRen.DA
             RecentBooks = new BindableCollection<BookForMenuItem>(GetRecentBooks());
             SetOpenRecentIsEnabled();
 
-            string culture = ApplicationSettingUtils.GetWithDefaultValue(ApplicationSettingsKeys.Culture, LanguageResourcesManager.Culture.en_US.CultureString);
+            string culture = ApplicationSettingUtils.GetWithDefaultValue(ApplicationSettingsKeys.SelectedCulture, LanguageResourcesManager.Culture.en_US.CultureString);
             this.Cultures = new BindableCollection<CultureMenuItem>(LanguageResourcesManager.GetCultures(culture));
             // en_US is the culture the resources start in, so the change-culture handler is called
             // only when the saved culture differs from it.
@@ -456,7 +456,7 @@ namespace FenvaRen.DA
         public void Handle(CultureMenuItem_ChangeCulture_Event message)
         {
             LanguageResources.Update(message.Culture);
-            ApplicationSettingUtils.Set(ApplicationSettingsKeys.Culture, message.Culture);
+            ApplicationSettingUtils.Set(ApplicationSettingsKeys.SelectedCulture, message.Culture);
             App.EventAggregator.PublishOnUIThread(new LanguageResourcesUpdatedEvent());
             this.Cultures = new BindableCollection<CultureMenuItem>(LanguageResourcesManager.GetCultures(message.Culture));
 
@@ -583,12 +583,12 @@ namespace FenvaRen.DA
             // Substring(0, 2) assumes a culture setting is saved and is at least two characters
             // long. Get returns no default, so a missing setting throws. AboutUs passes the full
             // culture string with an en_US default instead.
-            Process.Start(eReaderUrl + "Home/ContactUs?lang=" + ApplicationSettingUtils.Get(ApplicationSettingsKeys.Culture).ToString().Substring(0, 2));
+            Process.Start(eReaderUrl + "Home/ContactUs?lang=" + ApplicationSettingUtils.Get(ApplicationSettingsKeys.SelectedCulture).ToString().Substring(0, 2));
             SlideInMenuIsOpen = false;
         }
         public void AboutUs()
         {
-            Process.Start(eReaderUrl + "Home/About?lang=" + ApplicationSettingUtils.GetWithDefaultValue(ApplicationSettingsKeys.Culture, LanguageResourcesManager.Culture.en_US.CultureString));
+            Process.Start(eReaderUrl + "Home/About?lang=" + ApplicationSettingUtils.GetWithDefaultValue(ApplicationSettingsKeys.SelectedCulture, LanguageResourcesManager.Culture.en_US.CultureString));
             SlideInMenuIsOpen = false;
         }
         public void CommunityPages()
@@ -604,6 +604,13 @@ namespace FenvaRen.DA
         }
         public void MyBooks()
         {
+            // My Books needs a signed-in user: the login window opens first and goes on to My Books.
+            if (!App.CurrentUser.IsUserLoggedIn())
+            {
+                NavigateFromLoginToScreen = new NavigateFromLoginToScreenParameter("MyBooks", null);
+                OpenLoginWindow();
+                return;
+            }
             SearchVisibility = Visibility.Collapsed;
             SearchText = "";
             ActivateItem(new MyBooksViewModel(App.EventAggregator, _windowManager));
@@ -903,7 +910,7 @@ namespace FenvaRen.DA
         public void Handle(MyBooksEvent message)
         {
             // Other MyBooksEvent values leave the Open and Remove menu items unchanged.
-            if (message == MyBooksEvent.SelectedDownloadedBook)
+            if (message == MyBooksEvent.DownloadedBook_Selected)
             {
                 OpenIsEnabled = true;
                 RemoveFromMyBooksIsEnabled = true;
@@ -914,10 +921,6 @@ namespace FenvaRen.DA
                 RemoveFromMyBooksIsEnabled = false;
             }
         }
-        /// <summary>
-        /// This type is not in the class's IHandle list, so the aggregator does not deliver it here
-        /// through subscription.
-        /// </summary>
         public void Handle(IsWindowEnabledEvent message)
         {
             IsWindowEnabled = message.IsWindowEnabled;

@@ -9,7 +9,7 @@ namespace FenvaRen.DA.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Core.MainCommon.API.Objects.book book = (Core.MainCommon.API.Objects.book) value;
+            FenvaRen.Core.MainCommon.API.Objects.book book = (FenvaRen.Core.MainCommon.API.Objects.book) value;
             // Stays empty when the start is not in the future and no end date is set.
             string result = "";
 

@@ -11,21 +11,21 @@ namespace FenvaRen.DA.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Unboxing throws when value is null or not this enum.
-            var status = (Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId)value; 
+            var status = (FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId)value; 
             switch (status)
             {
                 // Several message types share one style by stacking case labels.
-                case Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.toReturn:
-                case Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.returnedInAdvance:
+                case FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.toReturn:
+                case FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.returnedInAdvance:
                     // FindResource throws when the key is missing, while "as Style" yields null
                     // for a resource that is not a Style.
                     return Application.Current.FindResource("GreenButton") as Style;
-                case Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.suspensionEnd:
+                case FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.suspensionEnd:
                     return Application.Current.FindResource("YellowButton") as Style;
-                case Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.expirationDate:
+                case FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.expirationDate:
                     return Application.Current.FindResource("LightBlueButton") as Style;
-                case Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.Free:
-                case Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.alreadyDownloaded:
+                case FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.Free:
+                case FenvaRen.Core.MainCommon.API.Objects.BookMessage.bookMessageTypesId.alreadyDownloaded:
                     return Application.Current.FindResource("DarkGreenButton") as Style;
                 // Any type not listed above, including ones added later, gets the red style.
                 default:

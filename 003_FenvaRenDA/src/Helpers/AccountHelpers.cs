@@ -1,8 +1,7 @@
 using FenvaRen.Core.MainCommon.API;
 using FenvaRen.Core.MainCommon.Models;
-using FenvaRen.Core.MainCommon.Plugins.HttpCookieJar;
 using FenvaRen.Core.MainCommon.Utilities;
-using FenvaRen.Core.MainCommon.Utilities.Helpers;
+using static FenvaRen.Core.MainCommon.Utilities.Helpers;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.DataClasses;
 using System;
@@ -58,21 +57,21 @@ namespace FenvaRen.DA.Helpers
                 {
                     accountFromDb.AccessToken = resultFromApi.Result.AccessToken;
                     App.CurrentUser.UserInfo.AccessToken = accountFromDb.AccessToken;
-                    ApplicationSettingUtils.Set(ApplicationSettingsKeys.LastSyncTimestampFromApi,
+                    ApplicationSettingUtils.Set(ApplicationSettingsKeys.ServerDateTime,
                         resultFromApi.Result.ServerDateTime.ToString(CultureInfo.InvariantCulture));
 
                     return LoginStatus.Success;
                 }
                 if (resultFromApi.Errors.MessagesString == "Invalid email or password")
                 {
-                    return LoginStatus.NotAuthorized;
+                    return LoginStatus.UsernameOrPasswordNotValid;
                 }
-                return LoginStatus.Error;
+                return LoginStatus.Fail;
             }
             catch (Exception ex)
             {
                 LoggerDA.LogMessage("LoginUserOnApi exception: " + ex.Message + " ----------------------Inner Exception: " + ex.InnerException?.Message);
-                return LoginStatus.Error;
+                return LoginStatus.Fail;
             }
         }
 
@@ -83,7 +82,7 @@ namespace FenvaRen.DA.Helpers
                 var resultFromApi =
                     await
                         ApiHelpers.Instance.ProcessPostAsyncResult<ApiResult<int>, SynchronizationModel>(App.EventAggregator, "synchronization/registerDevice",
-                            new SynchronizationModel(ApplicationTypes.ContentServer), loggedInUser.AccessToken);
+                            new SynchronizationModel(ApplicationTypes.DESKTOP_WINDOWS), loggedInUser.AccessToken);
 
                 if (resultFromApi != null && resultFromApi.IsSuccess && resultFromApi.Result != 0)
                 {

@@ -1,6 +1,7 @@
 using FenvaRen.Core.MainCommon.API;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
+using System;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -32,7 +33,7 @@ namespace FenvaRen.DA.Helpers
                         LoginStatus loginStatus = await new AccountHelpers().LoginUserOnApi(user);
 
                         // A missing account gives false without showing the login screen.
-                        if (loginStatus == LoginStatus.Failed)
+                        if (loginStatus != LoginStatus.Success)
                         {
                             eventAggregator?.PublishOnCurrentThread("ShowLogin");
                         }
@@ -49,9 +50,9 @@ namespace FenvaRen.DA.Helpers
             return false;
         }
 
-        private async Task<T> ProcessAsyncResult<T>(IEventAggregator eventAggregator, Task<T> task) where T : IApiResult
+        private async Task<T> ProcessAsyncResult<T>(IEventAggregator eventAggregator, Func<string, Task<T>> request, string authToken) where T : IApiResult
         {
-            T result = await task;
+            T result = await request(authToken);
 
             // Only an unauthorized failure goes on to the re-login step; every other outcome
             // returns unchanged.
@@ -62,7 +63,8 @@ namespace FenvaRen.DA.Helpers
 
             if (await CheckLoginStatus(eventAggregator, result))
             {
-                return await task;
+                // The request is made again with the token of the new login.
+                return await request(App.CurrentUser.UserInfo.AccessToken);
             }
 
             return result;
@@ -71,16 +73,12 @@ namespace FenvaRen.DA.Helpers
         public async Task<T> ProcessGetAsyncResult<T>(IEventAggregator eventAggregator, string action, string authToken = null) where T : IApiResult
         {
             // Every request carries the current UI culture.
-            var task = ZENRATORApi.Instance.GetAsync<T>(action, LanguageResourcesManager.Instance.GetCurrentCulture(), authToken);
-
-            return await ProcessAsyncResult(eventAggregator, task);
+            return await ProcessAsyncResult(eventAggregator, token => ZENRATORApi.Instance.GetAsync<T>(action, LanguageResourcesManager.Instance.GetCurrentCulture(), token), authToken);
         }
 
         public async Task<T> ProcessPostAsyncResult<T, M>(IEventAggregator eventAggregator, string action, M data, string authToken = null) where T : IApiResult
         {
-            var task = ZENRATORApi.Instance.PostAsync<T, M>(action, data, LanguageResourcesManager.Instance.GetCurrentCulture(), authToken);
-
-            return await ProcessAsyncResult(eventAggregator, task);
+            return await ProcessAsyncResult(eventAggregator, token => ZENRATORApi.Instance.PostAsync<T, M>(action, data, LanguageResourcesManager.Instance.GetCurrentCulture(), token), authToken);
         }
     }
 }

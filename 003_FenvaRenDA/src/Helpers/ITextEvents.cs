@@ -17,7 +17,7 @@ namespace FenvaRen.DA.Helpers
 
         public override void OnEndPage(PdfWriter writer, iTextSharp.text.Document document)
         {
-            var currentCulture = ApplicationSettingUtils.Get(ApplicationSettingsKeys.CurrentCulture);
+            var currentCulture = ApplicationSettingUtils.Get(ApplicationSettingsKeys.SelectedCulture);
             if (currentCulture == "en-US")
             {
                 _printTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss tt");

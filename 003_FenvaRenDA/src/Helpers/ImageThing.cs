@@ -14,7 +14,7 @@ namespace FenvaRen.DA.Helpers
             MainDoc = doc;
         }
 
-        Image IImageProvider.GetImage(string src, IDictionary<string, string> attrs, ChainedProperties chain, IDocListener doc)
+        Image IImageProvider.GetImage(string src, System.util.INullValueDictionary<string, string> attrs, ChainedProperties chain, IDocListener doc)
         {
             var img = iTextSharp.text.Image.GetInstance(src);
 

@@ -27,6 +27,11 @@ namespace FenvaRen.DA.Helpers {
                 var document = new Document();
                 var memoryStream = new MemoryStream();
                 var pdfWriter = PdfWriter.GetInstance(document, memoryStream);
+
+                //adding user informator to page events
+                var userName = App.CurrentUser.UserInfo.Name + " " + App.CurrentUser.UserInfo.Surname;
+                // The page event is set before any content, so every page ends with the footer.
+                pdfWriter.PageEvent = new ITextEvents(userName);
                 document.Open();
 
                 //provera selekcovanog html-a za ansertovanje prelaza ako je selektovan p ili h3 tag
@@ -49,25 +54,19 @@ namespace FenvaRen.DA.Helpers {
                 }
 
                 //adding images in html
-                var htmlContext = new Dictionary<string, object>();
+                var htmlContext = new System.util.NullValueDictionary<string, object>();
                 // HTMLWorker looks up "img_provider" in this map to resolve image sources while
                 // parsing.
                 htmlContext.Add("img_provider", new ImageThing(document));
 
                 //parsiranje tekstualnog sadrzaja u pdf elemente
-                var elements = HTMLWorker.ParseToList(new StringReader(contentText), null, htmlContext);
+                var elements = HtmlWorker.ParseToList(new StringReader(contentText), null, htmlContext);
                 
 
                 //adding content to pdf doc.
                 for (int i = 0; i < elements.Count; i++) {
                     document.Add(elements[i]);                   
                 }
-
-                //adding user informator to page events
-                var userName = App.CurrentUser.UserInfo.Name + " " + App.CurrentUser.UserInfo.Surname;
-                // The page event is set after the content is added, so it only fires for page
-                // events raised from here on, such as the end of the last page on Close.
-                pdfWriter.PageEvent = new ITextEvents(userName);
 
                 //closing document
                 document.Close();

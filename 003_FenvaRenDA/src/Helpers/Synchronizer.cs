@@ -29,11 +29,11 @@ namespace FenvaRen.DA.Helpers {
             // Reachability and user checks run before the in-progress flag is set, so a failed
             // check never leaves the flag set.
             if (!CanSyncBePerformed()) {
-                return SyncStatus.Failed;
+                return SyncStatus.Error;
             }
 
             if (IsSyncInProgress) {
-                return SyncStatus.AlreadyInProgress;
+                return SyncStatus.InProgress;
             }
 
             IsSyncInProgress = true;
@@ -78,11 +78,11 @@ namespace FenvaRen.DA.Helpers {
                 // The token is checked before any local data is read, so an expired session
                 // returns Unauthorized without sending anything.
                 if (authorizeResult.StatusCode == HttpStatusCode.Unauthorized) {
-                    return SyncStatus.Unauthorized;
+                    return SyncStatus.NotAuthenticated;
                 }
 
                 if (!authorizeResult.IsSuccess) {
-                    return SyncStatus.Failed;
+                    return SyncStatus.Error;
                 }
 
                 using (var dbContext = new CALREVIODbContext()) {
@@ -246,7 +246,7 @@ namespace FenvaRen.DA.Helpers {
                             LoggerDA.LogMessage($"Synchronize() synchronization/synchronize, dbContext.Markings.Count() = {dbContext.Markings.Count()}");
                             // The stored setting uses the server clock, while the in-memory
                             // timestamp uses the local clock captured before the upload.
-                            ApplicationSettingUtils.Set(ApplicationSettingsKeys.LastSyncTimestamp, syncModel.ServerDateTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            ApplicationSettingUtils.Set(ApplicationSettingsKeys.ServerDateTime, syncModel.ServerDateTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             App.CurrentUser.UserInfo.LastSyncTimestamp = newSyncTimestamp;
 
                             if (refreshPageSettings) {
@@ -259,15 +259,15 @@ namespace FenvaRen.DA.Helpers {
                         // A reply with status OK that is not a success is treated the same as a
                         // rejected token.
                         if (sync?.StatusCode == HttpStatusCode.OK || sync?.StatusCode == HttpStatusCode.Unauthorized) {
-                            result = SyncStatus.Unauthorized;    
+                            result = SyncStatus.NotAuthenticated;    
                         } else {
-                            result = SyncStatus.Failed;
+                            result = SyncStatus.Error;
                         }
                     }
                 }
             } catch (Exception ex) {
                 logMessage = "Synchronization error: " + ex.Message + "Synchronization inner exception: " + ex.InnerException;
-                result = SyncStatus.Failed;
+                result = SyncStatus.Error;
             }
 
             if (!string.IsNullOrWhiteSpace(logMessage)) {

@@ -77,7 +77,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       set
       {
         _searchResultText = value;
-        NotifyOfPropertyChange(() => _searchResultText);
+        NotifyOfPropertyChange(() => SearchResultText);
       }
     }
 
@@ -89,7 +89,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       set
       {
         _noSearchResultText = value;
-        NotifyOfPropertyChange(() => _noSearchResultText);
+        NotifyOfPropertyChange(() => NoSearchResultText);
       }
     }
 

@@ -6,7 +6,6 @@ using FenvaRen.DA.DataClasses;
 using FenvaRen.DA.Events;
 using FenvaRen.DA.Helpers;
 using FenvaRen.DA.Screens.BookView.JSObjects;
-using FenvaRen.DA.Screens.LoginView;
 using HtmlAgilityPack;
 using System;
 using System.IO;

@@ -5,7 +5,6 @@ using FenvaRen.DA.DataClasses;
 using Caliburn.Micro;
 
 using FenvaRen.DA.Events;
-using FenvaRen.DAL.Repository;
 using System.Windows;
 
 namespace FenvaRen.DA.Screens.BookView
@@ -63,7 +62,7 @@ namespace FenvaRen.DA.Screens.BookView
         /// </summary>
         public void UnPinIt()
         {
-            var pvm = new PopupViewModel(_eventAggregator, _windowManager, WebBrowser, FileName, SearchData);
+            var pvm = new PopupViewModel(_eventAggregator, _windowManager, MainWebBrowser, FileName, SearchData);
             App.activeMainBookModel.Remove(pvm, false);
         }
 

@@ -5,7 +5,6 @@ using Caliburn.Micro;
 using CefSharp;
 using FenvaRen.DA.Events;
 using System.Windows;
-using FenvaRen.DAL.Repository;
 
 namespace FenvaRen.DA.Screens.BookView
 {

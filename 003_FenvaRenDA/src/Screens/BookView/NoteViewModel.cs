@@ -4,7 +4,6 @@ using FenvaRen.Core.MainCommon.API.Objects;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.Events;
-using FenvaRen.DAL.Repository;
 
 using AutoMapper;
 
@@ -279,7 +278,6 @@ namespace FenvaRen.DA.Screens.BookView
                                     highlight.TextLength = highlight.SelectionInnerHtml.Length;
                                     var newHighlight = highlight;
                                     newHighlight.SyncIsRemoved = false;
-                                    dbContext.Markings.Add(newHighlight);
                                     dbContext.SaveChanges();
                                     break;
                                 }

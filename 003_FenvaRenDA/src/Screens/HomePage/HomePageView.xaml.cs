@@ -1,6 +1,4 @@
 using Caliburn.Micro;
-using FenvaRen.DA.Interfaces;
-using FenvaRen.DA.Shared;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -4,7 +4,6 @@ using FenvaRen.Core.MainCommon.API.Objects;
 using FenvaRen.Core.MainCommon.Models;
 using FenvaRen.DA.Events;
 using FenvaRen.DA.Helpers;
-using FenvaRen.DA.Screens.ModalViewerScreen;
 using System;
 using System.Linq;
 using System.Windows;

@@ -1,8 +1,6 @@
 using Caliburn.Micro;
 using FenvaRen.Core.MainCommon.API;
 using FenvaRen.Core.MainCommon.API.Objects;
-using FenvaRen.Core.MainCommon.CrossPlatform;
-using FenvaRen.Core.MainCommon.Helpers;
 using FenvaRen.Core.MainCommon.Utilities;
 using FenvaRen.DA.BaseClasses;
 using FenvaRen.DA.Core.DAL;
@@ -10,7 +8,6 @@ using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.DataClasses;
 using FenvaRen.DA.Events;
 using FenvaRen.DA.Helpers;
-using FenvaRen.DA.Screens.EPub;
 using FenvaRen.DA.Screens.PopUpDialogs;
 using System;
 using System.Collections.Generic;
@@ -1144,9 +1141,9 @@ namespace FenvaRen.DA.Screens.MyBooks
         }
 
         /// <summary>
-        /// Restores the stored filter only when it is a defined enum value and at least one book is
-        /// expired. In every other case, including no logged-in account, it falls back to All
-        /// items.
+        /// Restores the stored filter when it is a defined enum value, unless it is Expired and no
+        /// book is expired. In every other case, including no logged-in account, it falls back to
+        /// All items.
         /// </summary>
         public getTypeEnum GetAccountActiveGetTypeEnum()
         {
@@ -1156,7 +1153,7 @@ namespace FenvaRen.DA.Screens.MyBooks
                 if (account != null && Enum.IsDefined(typeof(getTypeEnum), account.ActiveGetTypeEnum))
                 {
                     getTypeEnum activeGetTypeEnum = (getTypeEnum)account.ActiveGetTypeEnum;
-                    if (AtLeastOneBookIsExpired || (int)activeGetTypeEnum != account.ActiveGetTypeEnum)
+                    if (AtLeastOneBookIsExpired || activeGetTypeEnum != getTypeEnum.Expired)
                     {
                         return activeGetTypeEnum;
                     }

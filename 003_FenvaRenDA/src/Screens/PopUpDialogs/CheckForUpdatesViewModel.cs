@@ -98,6 +98,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
         {
             _windowManager = windowManager;
             _eventAggregator = eventAggregator;
+            _eventAggregator.Subscribe(this);
             Title = LanguageResources.CheckForUpdates.FirstLetterOfEachWordToUpper();
             CurrentVersion = App.Version;
             IsCheckingForUpdatesVisible = true;

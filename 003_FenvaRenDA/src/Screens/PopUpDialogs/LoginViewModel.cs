@@ -2,7 +2,6 @@ using AutoMapper;
 using Caliburn.Micro;
 using FenvaRen.Core.MainCommon.API;
 using FenvaRen.Core.MainCommon.API.Objects;
-using FenvaRen.Core.MainCommon.BusinessLogic;
 using FenvaRen.Core.MainCommon.Models;
 using FenvaRen.Core.MainCommon.Utilities;
 using FenvaRen.DA.Core.DAL;
@@ -10,8 +9,6 @@ using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.DataClasses;
 using FenvaRen.DA.Events;
 using FenvaRen.DA.Helpers;
-using FenvaRen.DA.Screens.Dialogs;
-using FenvaRen.DA.Synchronization;
 using System;
 using System.Configuration;
 using System.Data.Entity;
@@ -22,7 +19,6 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows;
-using FenvaRen.DA.Screens.Base;
 using FenvaRen.DA.Screens.PopUpDialogs;
 
 namespace FenvaRen.DA.Screens.PopUpDialogs
@@ -244,7 +240,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                             {
                                 accountFromDb.AccessToken = loginResult.Result.AccessToken;
                                 // Save the app Server's local time for calculation of token expiration
-                                ApplicationSettingUtils.Set(ApplicationSettingsKeys.ServerLocalTime, loginResult.Result.ServerDateTime.ToString(CultureInfo.InvariantCulture));
+                                ApplicationSettingUtils.Set(ApplicationSettingsKeys.ServerDateTime, loginResult.Result.ServerDateTime.ToString(CultureInfo.InvariantCulture));
                             }
                         }
                         SetAccountObjectFlags(accountFromDb);
@@ -277,7 +273,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                         else
                         {
                             // Save the app Server's local time for calculation of token expiration
-                            ApplicationSettingUtils.Set(ApplicationSettingsKeys.ServerLocalTime, loginResult.Result.ServerDateTime.ToString(CultureInfo.InvariantCulture));
+                            ApplicationSettingUtils.Set(ApplicationSettingsKeys.ServerDateTime, loginResult.Result.ServerDateTime.ToString(CultureInfo.InvariantCulture));
                         }
 
                         if (passwordsDoNotMatch)
@@ -289,13 +285,15 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                         else
                         {
                             // Brand New User login, get evertything
-                            var content = await ApiHelpers.Instance.ProcessGetAsyncResult<ApiResult<SynchronizationModel>>(_eventAggregator, $"synchronization/downloadInitialContent?applicationType={FenvaRen.Core.MainCommon.Utilities.Helpers.ApplicationTypes.DesktopReader}", loginResult.Result.AccessToken);
+                            var content = await ApiHelpers.Instance.ProcessGetAsyncResult<ApiResult<SynchronizationModel>>(_eventAggregator, $"synchronization/downloadInitialContent?applicationType={FenvaRen.Core.MainCommon.Utilities.Helpers.ApplicationTypes.DESKTOP_WINDOWS}", loginResult.Result.AccessToken);
 
                             if ((content != null) && (content.IsSuccess) && (content.Result != null))
                             {
                                 accountFromDb = Mapper.Map<FenvaRen.Core.MainCommon.API.Objects.account, Account>(content.Result.Account);
                                 accountFromDb.AccountApplicationId = content.Result.AccountApplicationId;
                                 accountFromDb.AccessToken = loginResult.Result.AccessToken;
+                                // Stored in the form the offline login and LoginUserOnApi read.
+                                accountFromDb.PasswordHash = new Cryptography().Encrypt(UserPassword);
                                 SetAccountObjectFlags(accountFromDb);
                                 // Setting the LastSync value in order for the PDF annotation to be downloaded.
                                 accountFromDb.LastSync = DateTime.UtcNow;

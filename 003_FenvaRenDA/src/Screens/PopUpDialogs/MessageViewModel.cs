@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using FenvaRen.DA.Screens.Base;
 
 namespace FenvaRen.DA.Screens.PopUpDialogs
 {

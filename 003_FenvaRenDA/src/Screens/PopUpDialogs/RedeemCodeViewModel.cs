@@ -9,7 +9,6 @@ using System.ComponentModel.Composition;
 using System;
 using System.Linq;
 using System.Windows;
-using FenvaRen.DA.BaseClasses.DialogsModels;
 using Caliburn.Micro;
 using System.Threading;
 using System.ComponentModel;
@@ -179,6 +178,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
             // A fresh source is made per attempt, so a cancel from an earlier closed dialog does
             // not block this one.
             _redeemCodeCts = new CancellationTokenSource();
+            BookDownloaded = false;
             if (string.IsNullOrWhiteSpace(Code))
             {
                 // Same clear-then-set as below, so the required-field message is raised again on
@@ -218,6 +218,8 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
             // OnClose may have cancelled while the request was awaited; in that case the result is
             // dropped and nothing is written or downloaded.
             if (_redeemCodeCts.IsCancellationRequested) return;
+            RedeemCodeProductId = redeemCodeResult.Result.ProductID;
+            RedeemCodeBookId = redeemCodeResult.Result.BookID;
             // A code is treated as a first-time redemption only when Handle(BookEvent) found no
             // local AccountBooks row for this book and user; otherwise it is a renewal of that
             // row.
@@ -243,6 +245,8 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                 }
 
                 IsAdornerVisible = false;
+                // The renewal is complete, so closing has nothing to undo.
+                BookDownloaded = true;
                 // Closing comes before the message box, so the modal message is not shown over the
                 // open dialog.
                 TryClose(true);
@@ -296,6 +300,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
         {
             if (bookDownloadedEvent.Book.IsSuccessfullyDownloaded)
             {
+                BookDownloaded = true;
                 TryClose(true);
             }
         }

@@ -1,4 +1,3 @@
-using FenvaRen.DA.Screens.BookView.Helpers;
 
 namespace FenvaRen.DA.Screens.BookView.JSObjects
 {

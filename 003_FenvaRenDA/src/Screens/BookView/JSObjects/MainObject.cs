@@ -11,14 +11,10 @@ using FenvaRen.DA.DataClasses;
 using FenvaRen.Core.MainCommon.Utilities;
 using FenvaRen.Core.MainCommon.API.Objects;
 using HtmlAgilityPack;
-using FenvaRen.DA.Resources;
 using FenvaRen.DA.Events;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.Helpers;
-using FenvaRen.DA.Screens.BookView.Helpers;
-using FenvaRen.DA.ViewModels;
-using FenvaRen.DA.Screens.BookView.CoustomBindings.SearchUserControl;
 using System.Windows.Threading;
 
 namespace FenvaRen.DA.Screens.BookView.JSObjects

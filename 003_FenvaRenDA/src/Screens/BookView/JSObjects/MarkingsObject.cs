@@ -8,10 +8,7 @@ using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
 using System.Xml.Linq;
 using System.Data.Entity;
-using FenvaRen.DA.ASPRazor;
-using RazorGenerator.Templating;
 using System.Web;
-using FenvaRen.DA.RazorTemplates;
 using FenvaRen.DA.Screens.BookView.JSObjects;
 
 namespace FenvaRen.DA.Screens.BookView.JSObjects

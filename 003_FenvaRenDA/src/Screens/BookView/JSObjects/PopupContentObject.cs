@@ -55,7 +55,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
 
         public void UpdateSidebar(SidebarType type, string fileName, string instanceId)
         {
-            _eventAggregator.PublishOnUIThread(new SidebarEvent(instanceId) { FileName = FileName, Type = type });
+            _eventAggregator.PublishOnUIThread(new SidebarEvent(instanceId) { FileName = fileName, Type = type });
         }
 
         /// <summary>
