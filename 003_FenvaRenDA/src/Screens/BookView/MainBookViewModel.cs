@@ -66,13 +66,16 @@ namespace FenvaRen.DA.Screens.BookView
         private void DockPopup(DockPopupEvent thisPopUp)
         {
             // A popup without a title is shown under the generic popup-content name.
-            SelectedItem = new DockedPopupViewModel(thisPopUp.eventAggregator,
+            var dockedPopup = new DockedPopupViewModel(thisPopUp.eventAggregator,
                     thisPopUp.windowManager, thisPopUp.MainWebBrowser, thisPopUp.FileName, thisPopUp.SearchData)
             {
                 DisplayName = string.IsNullOrEmpty(thisPopUp.PopupTitle) ? LanguageResources.PopupContent : thisPopUp.PopupTitle,
                 ShowClose = Visibility.Visible
             };
-            ActivateItem(SelectedItem);
+            // The tab is added before it is selected: the view's tab control keeps only a
+            // selection that is one of its items.
+            ActivateItem(dockedPopup);
+            SelectedItem = dockedPopup;
             NotifyOfPropertyChange(() => CanRemove);
         }
 
