@@ -92,84 +92,36 @@ namespace Caliburn.Micro
 
         readonly List<Entry> entries = new List<Entry>();
 
-        public void RegisterInstance(Type service, string key, object implementation)
-        {
-            RegisterHandler(service, key, container => implementation);
-        }
-
-        public void RegisterPerRequest(Type service, string key, Type implementation)
-        {
-            RegisterHandler(service, key, container => container.BuildInstance(implementation));
-        }
-
-        public void RegisterSingleton(Type service, string key, Type implementation)
+        public SimpleContainer Singleton<TService, TImplementation>(string key = null) where TImplementation : TService
         {
             object instance = null;
             var gate = new object();
-            RegisterHandler(service, key, container =>
+            Register(typeof(TService), key, container =>
             {
                 lock (gate)
-                    return instance ?? (instance = container.BuildInstance(implementation));
+                    return instance ?? (instance = container.BuildInstance(typeof(TImplementation)));
             });
-        }
-
-        public void RegisterHandler(Type service, string key, Func<SimpleContainer, object> handler)
-        {
-            if (handler == null) throw new ArgumentNullException(nameof(handler));
-            lock (entries)
-                entries.Add(new Entry { Service = service, Key = key, Create = handler });
-        }
-
-        public SimpleContainer Instance<TService>(TService instance)
-        {
-            RegisterInstance(typeof(TService), null, instance);
-            return this;
-        }
-
-        public SimpleContainer Singleton<TImplementation>(string key = null)
-        {
-            RegisterSingleton(typeof(TImplementation), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer Singleton<TService, TImplementation>(string key = null) where TImplementation : TService
-        {
-            RegisterSingleton(typeof(TService), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer PerRequest<TImplementation>(string key = null)
-        {
-            RegisterPerRequest(typeof(TImplementation), key, typeof(TImplementation));
             return this;
         }
 
         public SimpleContainer PerRequest<TService, TImplementation>(string key = null) where TImplementation : TService
         {
-            RegisterPerRequest(typeof(TService), key, typeof(TImplementation));
+            Register(typeof(TService), key, container => container.BuildInstance(typeof(TImplementation)));
             return this;
         }
 
-        public bool HasHandler(Type service, string key) => Find(service, key).Any();
+        void Register(Type service, string key, Func<SimpleContainer, object> create)
+        {
+            lock (entries)
+                entries.Add(new Entry { Service = service, Key = key, Create = create });
+        }
 
-        /// <summary>The first registration for the service (and key, when given); null if none fits.</summary>
+        /// <summary>The first registration for the service (and key, when given); an unregistered class is built.</summary>
         public object GetInstance(Type service, string key)
         {
             var entry = Find(service, key).FirstOrDefault();
             if (entry != null) return entry.Create(this);
-            if (service == null) return null;
-            if (service == typeof(SimpleContainer)) return this;
-
-            if (service.IsGenericType && service.GetGenericTypeDefinition() == typeof(IEnumerable<>))
-            {
-                var itemType = service.GetGenericArguments()[0];
-                var all = GetAllInstances(itemType).ToList();
-                var array = Array.CreateInstance(itemType, all.Count);
-                for (int i = 0; i < all.Count; i++) array.SetValue(all[i], i);
-                return array;
-            }
-
-            if (key == null && service.IsClass && !service.IsAbstract && service != typeof(string) && !service.IsArray)
+            if (key == null && service != null && service.IsClass && !service.IsAbstract && service != typeof(string) && !service.IsArray)
                 return BuildInstance(service);
             return null;
         }
