@@ -671,8 +671,8 @@ namespace FenvaRen.DA.Screens.AvailableBooks
         _baseDialogViewModel = new BaseDialogViewModel(_eventAggregator, _windowManager);
       }
 
-      // The login window is shown before every free-book add. A user ID of 0 afterwards means
-      // nobody is signed in.
+      // The login window opens first when nobody is signed in. A user ID of 0 afterwards means
+      // nobody signed in.
       _baseDialogViewModel.ShowLoginWindow();
 
       if (App.CurrentUser.UserInfo.ID != 0) // User authenticated
