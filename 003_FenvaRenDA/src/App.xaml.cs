@@ -554,6 +554,7 @@ namespace FenvaRen.DA
                     if (userNotLoggedButRememberMeWasSelected != null)
                     {
                         CurrentUser.UserInfo.Email = userNotLoggedButRememberMeWasSelected.Email;
+                        CurrentUser.UserInfo.RemeberMe = true;
                     }
                 }
             }

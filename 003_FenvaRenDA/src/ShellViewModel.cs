@@ -555,6 +555,10 @@ namespace FenvaRen.DA
             HomePage();
         }
         
+        public void Profile()
+        {
+            Process.Start(eReaderUrl + "Account/Profile?userName=" + Uri.EscapeDataString(App.CurrentUser.UserInfo.Email ?? ""));
+        }
         public void ChangePassword()
         {
             Process.Start(eReaderUrl + "Account/ChangePassword?userName=" + Uri.EscapeDataString(App.CurrentUser.UserInfo.Email ?? ""));

@@ -1,6 +1,7 @@
 using FenvaRen.Core.MainCommon.API;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
+using FenvaRen.DA.DataClasses;
 using System;
 using System.Linq;
 using System.Net;
@@ -16,8 +17,8 @@ namespace FenvaRen.DA.Helpers
         public static ApiHelpers Instance => _instance ?? (_instance = new ApiHelpers());
 
         /// <summary>
-        /// Returns true only when a stored account for the current user signs in again; a failed
-        /// sign-in publishes "ShowLogin" and returns false.
+        /// Returns true when a stored account for the current user signs in again; a failed
+        /// sign-in publishes "ShowLogin" and returns true only when the user signs in there.
         /// </summary>
         private async Task<bool> CheckLoginStatus<T>(IEventAggregator eventAggregator, T result) where T : IApiResult
         {
@@ -30,12 +31,16 @@ namespace FenvaRen.DA.Helpers
 
                     if (user != null)
                     {
+                        var oldToken = App.CurrentUser.UserInfo.AccessToken;
                         LoginStatus loginStatus = await new AccountHelpers().LoginUserOnApi(user);
 
                         // A missing account gives false without showing the login screen.
                         if (loginStatus != LoginStatus.Success)
                         {
                             eventAggregator?.PublishOnCurrentThread("ShowLogin");
+
+                            // The login window is modal: a sign-in made there gives a new token.
+                            return App.CurrentUser.IsUserLoggedIn() && App.CurrentUser.UserInfo.AccessToken != oldToken;
                         }
                         else
                         {

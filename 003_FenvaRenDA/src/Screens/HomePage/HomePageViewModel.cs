@@ -127,6 +127,20 @@ namespace FenvaRen.DA.Screens.HomePage
             }
         }
 
+        /// <summary>
+        /// Loads the page again when the connection is back; offline the no-connection panel stays.
+        /// </summary>
+        public void Reload()
+        {
+            var online = InternetConnectionHelper.IsConnectedOnInternet();
+            HomePageNoConnectionVisibility = online ? Visibility.Collapsed : Visibility.Visible;
+            if (online)
+            {
+                InitData();
+                NotifyOfPropertyChange(() => BannerImage);
+            }
+        }
+
         public void Previous()
         {
             // Wraps to the last page when stepping back from page zero: with 13 books the last

@@ -280,6 +280,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                         {
                             // Update user's cache password                           
                             accountFromDb.PasswordHash = new Cryptography().Encrypt(UserPassword);
+                            accountFromDb.AccessToken = loginResult.Result.AccessToken;
                             SetAccountObjectFlags(accountFromDb);
                         }
                         else
