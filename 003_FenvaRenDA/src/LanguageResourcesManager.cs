@@ -491,11 +491,11 @@ namespace FenvaRen.DA
                 instance.MyBooks = "Mes livres";
                 instance.New = "Nouveau";
                 instance.NewVersion = "Nouvelle version";
-                instance.NewVersionOfZENRATORReaderIsAvailable = "La nouvelle version de la liseuse ZENRATOR est disponible";
+                instance.NewVersionOfZENRATORReaderIsAvailable = "La nouvelle version {0} de la liseuse ZENRATOR est disponible";
                 instance.Next = "Suivant";
                 instance.NextHistory = "Historique suivant";
                 instance.NextSearch = "Recherche suivante";
-                instance.NoBooksWereFoundThatMatchTheSearchTerm = "Aucun livre correspondant à vos critères de recherche n'a été trouvé";
+                instance.NoBooksWereFoundThatMatchTheSearchTerm = "Aucun livre correspondant à vos critères de recherche n'a été trouvé : '{0}'";
                 instance.NoColor = "Aucune couleur";
                 instance.NoSearchResultsFound = "Aucun résultat pour ces critères de recherche";
                 instance.Note = "Note";
@@ -548,7 +548,7 @@ namespace FenvaRen.DA
                 instance.ResetYourPassword = "Réinitialisez votre mot de passe";
                 instance.Save = "Sauvegarder";
                 instance.Search = "Rechercher";
-                instance.SearchResultFor = "Résultats de la recherche pour";
+                instance.SearchResultFor = "Résultats de la recherche pour '{0}'";
                 instance.SelectedTextExceedsTheMaximumSharingLimit = "La longueur du texte choisi dépasse la limite permise";
                 instance.Settings = "Réglages";
                 instance.SharedByInteractiveStandardsLearnMoreOnline = "En partage avec les normes interactives. Consultez notre site Internet.";

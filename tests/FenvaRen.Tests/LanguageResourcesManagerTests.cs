@@ -28,6 +28,24 @@ namespace FenvaRen.Tests
         }
 
         [Fact]
+        public void FrenchTextsShowTheValueFilledIn()
+        {
+            try
+            {
+                var texts = LanguageResourcesManager.Instance;
+                texts.Update(LanguageResourcesManager.Culture.fr.CultureString);
+
+                Assert.Contains("a&b", string.Format(texts.SearchResultFor, "a&b"));
+                Assert.Contains("a&b", string.Format(texts.NoBooksWereFoundThatMatchTheSearchTerm, "a&b"));
+                Assert.Contains("2.1.0", string.Format(texts.NewVersionOfZENRATORReaderIsAvailable, "2.1.0"));
+            }
+            finally
+            {
+                LanguageResourcesManager.Instance.Update(LanguageResourcesManager.Culture.en_US.CultureString);
+            }
+        }
+
+        [Fact]
         public void UnknownCultureIsRefused()
         {
             try

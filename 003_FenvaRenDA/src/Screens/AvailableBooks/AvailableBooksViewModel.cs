@@ -416,9 +416,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
 
       if (!string.IsNullOrEmpty(search))
       {
-        // The search text is appended unescaped, so characters such as '&' or '#' in it change the
-        // query string.
-        getParameters = $"{getParameters}&search={search}";
+        getParameters = $"{getParameters}&search={Uri.EscapeDataString(search)}";
       }
 
       if (!string.IsNullOrEmpty(sortBy))
@@ -625,8 +623,6 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       }
       else
       {
-        _eventAggregator.PublishOnCurrentThread(new IsWindowEnabledEvent(false));
-
         SelectedBook.ViewDetails = false;
 
         if (sender.ActionId == 2 || sender.ActionId == 3) // Order
@@ -690,10 +686,8 @@ namespace FenvaRen.DA.Screens.AvailableBooks
         }
         else // User has the book and local copy is available => Navigate to Book
         {
-          // Passing a book with ActionId 0 leads GoToBook to the "not uploaded" branch, not to
-          // opening it.
           GoToBook(new book()
-            { bookId = bookParameter.Id, id = bookParameter.Id, title = bookParameter.Title, Action = LanguageResources.ClickToOpen });
+            { bookId = bookParameter.Id, id = bookParameter.Id, title = bookParameter.Title, Action = LanguageResources.ClickToOpen, ActionId = 7 });
         }
       }
       else
@@ -706,17 +700,13 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       }
     }
 
-    /// <summary>
-    /// The PublishEvents callback is only wired when this method or RedeemCodeFromView creates the
-    /// dialog model. If FreeBook created it first, the callback is never set.
-    /// </summary>
     public void RedeemCode(BookParameter book)
     {
       if (_baseDialogViewModel == null)
       {
         _baseDialogViewModel = new BaseDialogViewModel(_eventAggregator, _windowManager);
-        _baseDialogViewModel.PublishEvents = PublishBookEvent;
       }
+      _baseDialogViewModel.PublishEvents = PublishBookEvent;
 
       _redeemCodePopupDialog = _baseDialogViewModel.ShowDialogWindow(_redeemCodePopupDialog,
         new NavigateFromLoginToScreenEvent(GeneralEnums.Events.RedeemCode.ToString(), book));
@@ -730,8 +720,8 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       if (_baseDialogViewModel == null)
       {
         _baseDialogViewModel = new BaseDialogViewModel(_eventAggregator, _windowManager);
-        _baseDialogViewModel.PublishEvents = PublishBookEvent;
       }
+      _baseDialogViewModel.PublishEvents = PublishBookEvent;
 
       _redeemCodePopupDialog = _baseDialogViewModel.ShowDialogWindow(_redeemCodePopupDialog,
         new NavigateFromLoginToScreenEvent(GeneralEnums.Events.RedeemCode.ToString(), SelectedBook));

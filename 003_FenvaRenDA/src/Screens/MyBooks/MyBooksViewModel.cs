@@ -577,8 +577,6 @@ namespace FenvaRen.DA.Screens.MyBooks
 
             ResetData();
 
-            SetLastBook();
-
             if (App.MyBooks_IsListViewSelected)
             {
                 ListVisibility = Visibility.Visible;
@@ -638,8 +636,8 @@ namespace FenvaRen.DA.Screens.MyBooks
         }
 
         /// <summary>
-        /// Uses LastBook as it stands when called. Removing it by bookId first and inserting it at
-        /// index 0 afterwards means it appears exactly once, on the first page.
+        /// Uses LastBook, which ResetData refreshes first. Removing it by bookId first and inserting
+        /// it at index 0 afterwards means it appears exactly once, on the first page.
         /// </summary>
         private List<book> OrderBooksByLastThenNewestToOldest(List<book> allBooks)
         {
@@ -875,6 +873,7 @@ namespace FenvaRen.DA.Screens.MyBooks
         /// </summary>
         private void ResetData()
         {
+            SetLastBook();
             switch (ActiveGetTypeEnum)
             {
                 case getTypeEnum.AllItems:

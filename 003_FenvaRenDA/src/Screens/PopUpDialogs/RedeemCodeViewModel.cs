@@ -148,6 +148,11 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
 
         public void Handle(BookEvent message)
         {
+            // A reused dialog starts each book afresh.
+            AccountCodeId = null;
+            AccountCodeBookIsDownloaded = false;
+            RedeemCodeBookId = RedeemCodeProductId = 0;
+            BookDownloaded = false;
             Book = message.Book;
             RedeemCodeForText = string.Format(LanguageResources.RedeemCodeForText, Book.Title);
             using (var context = new CALREVIODbContext())
