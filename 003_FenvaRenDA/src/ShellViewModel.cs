@@ -768,9 +768,7 @@ namespace FenvaRen.DA
         }
         public void EscFullScreen()
         {
-            // Unlike FullScreenHandler, this only acts while in full screen and publishes no
-            // "ExitFullScreen" message, so anything listening for that message is not told when
-            // full screen is left this way.
+            // Unlike FullScreenHandler, this only acts while in full screen.
             Window mainWindow = System.Windows.Application.Current.MainWindow;
 
             if (isFullscreen)
@@ -778,6 +776,7 @@ namespace FenvaRen.DA
                 mainWindow.WindowStyle = WindowStyle.SingleBorderWindow;
                 mainWindow.WindowState = lastWindowState;
                 isFullscreen = false;
+                App.EventAggregator.PublishOnCurrentThread("ExitFullScreen");
 
                 //Bring top menu back when it's fullscreen
                 if (SecondTopMenuVisibility == Visibility.Visible || TopMenuBarVisibility == Visibility.Visible)

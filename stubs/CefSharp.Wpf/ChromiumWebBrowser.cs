@@ -33,7 +33,11 @@ namespace CefSharp.Wpf
                 Margin = new Thickness(4),
             };
             Content = _addressText;
+            Loaded += (sender, e) => IsBrowserInitialized = true;
         }
+
+        /// <summary>True once the browser exists (the stand-in: once the control has loaded).</summary>
+        public bool IsBrowserInitialized { get; private set; }
 
         /// <summary>Raised when a page starts loading (the stand-in: right after Address is set).</summary>
         public event EventHandler<FrameLoadStartEventArgs> FrameLoadStart;

@@ -149,7 +149,11 @@ namespace FenvaRen.DA.Screens.BookView
         public void WindowActivated()
         {
             App.ActiveInstanceId = InstanceId;
-            WebBrowser.ExecuteScriptAsync("utils.checkUndoManager()");
+            // The first activation comes before the browser exists.
+            if (WebBrowser.IsBrowserInitialized)
+            {
+                WebBrowser.ExecuteScriptAsync("utils.checkUndoManager()");
+            }
         }
         public void Loaded(ChromiumWebBrowser webBrowser)
         {

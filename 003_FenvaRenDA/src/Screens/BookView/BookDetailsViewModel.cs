@@ -189,9 +189,9 @@ namespace FenvaRen.DA.Screens.BookView
             App.ActiveBookId = bookId;
             App.NumPopups = 0;
 
-            // Font size starts from the user's saved setting. Later changes only move this local
-            // value up or down by one and send it to the page. Nothing here writes it back to the
-            // settings.
+            // Font size starts from the user's saved setting, taken over again when the settings
+            // are applied. Later changes only move this local value up or down by one and send it
+            // to the page. Nothing here writes it back to the settings.
             _currentPageSize = App.CurrentUser.UserSettings.FontSize;
 
             // The page reads this shared entry to find the screen that owns it. Assigning it again
@@ -390,6 +390,7 @@ namespace FenvaRen.DA.Screens.BookView
 
         public void ApplyUserSettings()
         {
+            _currentPageSize = App.CurrentUser.UserSettings.FontSize;
             WebBrowser.ExecuteScriptAsync("ZENRATOR.applyUserSettings()");
             // Open popups get a message so they apply the same settings as the main page.
             _eventAggregator.PublishOnCurrentThread("UpdateUserSettingsInPopup");

@@ -60,6 +60,8 @@ namespace FenvaRen.DA.Screens.BookView
             {
                 App.NumPopups--;
             }
+            // The menus go back to the book's tab that is shown.
+            App.ActiveInstanceId = App.activeMainBookModel?.SelectedItem?.InstanceId;
         } 
 
 

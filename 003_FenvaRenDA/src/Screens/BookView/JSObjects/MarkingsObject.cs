@@ -111,11 +111,11 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
         public string DeleteAllHighLightsAndUnderlines(string chapterId)
         {
             // Removal is a soft delete: the row is kept with SyncIsRemoved set and a fresh
-            // timestamp. The match is by chapter and account only.
+            // timestamp. The match is by chapter, account and the open book.
             using (var db = new CALREVIODbContext())
             {
                 //Each user has own highlights and underlines
-                db.Markings.Where(i => i.ChapterId == chapterId && i.AccountId == App.CurrentUser.UserInfo.ID
+                db.Markings.Where(i => i.ChapterId == chapterId && i.AccountId == App.CurrentUser.UserInfo.ID && i.BookId == App.ActiveBookId
                 && (i.Type == 2 || i.Type == 3)).ToList().ForEach(x =>
                 {
                     x.SyncIsRemoved = true;

@@ -557,16 +557,18 @@ var menubar = {
         document.execCommand('copy');
     },
     generateReport: function () {
-        var sel = reader.selectionOffsets(), content, fromContent = 'false', holder;
+        var sel = reader.selectionOffsets(), fromContent = 'false', holder, images, i;
         if (sel) {
             holder = document.createElement('div');
             holder.appendChild(sel.range.cloneContents());
-            content = holder.innerHTML;
             fromContent = 'true';
         } else {
-            content = reader.container.innerHTML;
+            holder = reader.container.cloneNode(true);
         }
-        main.generatePDF(JSON.stringify({ ReportContent: content, ReportTitle: reader.chapterTitle, FromContent: fromContent }));
+        // the host reads images by their resolved address, not the chapter-relative one
+        images = holder.querySelectorAll('img');
+        for (i = 0; i < images.length; i++) { images[i].setAttribute('src', images[i].src); }
+        main.generatePDF(JSON.stringify({ ReportContent: holder.innerHTML, ReportTitle: reader.chapterTitle, FromContent: fromContent }));
     }
 };
 
@@ -668,12 +670,12 @@ var noteModule = {
     removeNoteFromPage_wpf: function (isSuccess, message, syncGuid) {
         var icons = reader.container.querySelectorAll('span.note-icon[data-id="' + syncGuid + '"]'), spans, i;
         for (i = 0; i < icons.length; i++) { icons[i].parentNode.removeChild(icons[i]); }
-        // an annotate-with-highlight note takes its highlight with it (the host removed the rows)
+        // an annotate-with-highlight note takes its highlight with it, saved without it
         spans = reader.container.querySelectorAll('span.zen-mark[data-noteId="' + syncGuid + '"]');
         for (i = spans.length - 1; i >= 0; i--) { reader.unwrap(spans[i]); }
+        if (spans.length) { reader.saveMarkings(); }
         reader.showMessage(message);
         reader.onMarkingsChanged('notes');
-        if (spans.length) { reader.onMarkingsChanged('highlights'); }
     }
 };
 
