@@ -1,6 +1,6 @@
 // Stand-in for CefSharp's browser extension methods, which no registry here serves. It is a plain
 // stand-in: an embedded Chromium renderer is not rebuilt and scripts run nothing. ExecuteScriptAsync
-// and ShowDevTools do nothing, EvaluateScriptAsync answers at once that no script ran, and Reload
+// ShowDevTools and Copy do nothing, EvaluateScriptAsync answers at once that no script ran, and Reload
 // raises the load events again.
 using System;
 using System.Threading.Tasks;
@@ -43,6 +43,12 @@ namespace CefSharp
 
         /// <summary>Would open the developer tools; there are none, so it does nothing.</summary>
         public static void ShowDevTools(this ChromiumWebBrowser browser)
+        {
+            CheckBrowser(browser);
+        }
+
+        /// <summary>Would copy the page's selection to the clipboard; there is no page, so it does nothing.</summary>
+        public static void Copy(this ChromiumWebBrowser browser)
         {
             CheckBrowser(browser);
         }

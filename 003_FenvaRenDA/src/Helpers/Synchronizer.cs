@@ -75,6 +75,10 @@ namespace FenvaRen.DA.Helpers {
 
             try {
                 var authorizeResult = await ApiHelpers.Instance.ProcessGetAsyncResult<ApiResult<bool>>(App.EventAggregator, "account/isauthenticated", App.CurrentUser.UserInfo.AccessToken);
+                // A sign-in as another account during that call ends this sync; that login syncs itself.
+                if (App.CurrentUser.UserInfo.ID != accountId) {
+                    return SyncStatus.Error;
+                }
                 // The token is checked before any local data is read, so an expired session
                 // returns Unauthorized without sending anything.
                 if (authorizeResult.StatusCode == HttpStatusCode.Unauthorized) {

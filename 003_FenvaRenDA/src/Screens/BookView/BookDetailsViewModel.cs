@@ -556,6 +556,8 @@ namespace FenvaRen.DA.Screens.BookView
             // The base handler reloads the page and sets the title. The tooltip is then reset to
             // the full-screen text, even if full screen is currently on.
             base.Handle(message);
+            // The reloaded page comes back at the saved font size, so A+/A- step from it.
+            _currentPageSize = App.CurrentUser.UserSettings.FontSize;
             FullScreenTooltip = LanguageResources.FullScreen;
         }
     }
@@ -707,7 +709,8 @@ namespace FenvaRen.DA.Screens.BookView
 
         public void CopyToClipboard()
         {
-            WebBrowser.ExecuteScriptAsync("menubar.copytoClipboard()");
+            // The browser copies its own selection; a script's execCommand is refused outside a user action.
+            WebBrowser.Copy();
         }
 
         public void Facebook()

@@ -237,6 +237,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                 // stays open; it closes from Handle(BookDownloadedEvent) once the download reports
                 // success. The token lets OnClose stop a download still running.
                 await new DownloadBookScreen(Events).DownloadBook(new BookParameter(redeemCodeResult.Result.BookID, redeemCodeResult.Result.ProductID, null, true), true, Code, _redeemCodeCts.Token);
+                IsAdornerVisible = false;
             }
             else
             {

@@ -553,9 +553,6 @@ var utils = {
 };
 
 var menubar = {
-    copytoClipboard: function () {
-        document.execCommand('copy');
-    },
     generateReport: function () {
         var sel = reader.selectionOffsets(), fromContent = 'false', holder, images, i;
         if (sel) {
