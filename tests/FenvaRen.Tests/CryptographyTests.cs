@@ -1,3 +1,4 @@
+using FenvaRen.DA.Core.DAL.Helpers;
 using FenvaRen.DA.Helpers;
 using Xunit;
 
@@ -18,6 +19,15 @@ namespace FenvaRen.Tests
             Assert.Equal(stored, new Cryptography().Encrypt("Pa55word!čć"));
             Assert.NotEqual(stored, new Cryptography().Encrypt("Pa55word!čc"));
             Assert.Equal("Pa55word!čć", new Cryptography().Decrypt(stored));
+        }
+
+        /// <summary>
+        /// A password hashed for storage is salted, so equal passwords give different hashes.
+        /// </summary>
+        [Fact]
+        public void EqualPasswordsHashDifferently()
+        {
+            Assert.NotEqual(SHA256PasswordHasher.HashPassword("Pa55word!"), SHA256PasswordHasher.HashPassword("Pa55word!"));
         }
     }
 }

@@ -1,18 +1,20 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace FenvaRen.DA.Core.DAL.Helpers
 {
     public static class SHA256PasswordHasher
     {
+        // PBKDF2 over SHA-256 with a random 16-byte salt; the stored string is the salt followed by the hash.
         private static string EncryptWithSHA256(string password)
         {
-            SHA256Managed Sha256 = new SHA256Managed();
-            var data = Encoding.UTF8.GetBytes(password);
-            var hash = Sha256.ComputeHash(data);
-            var fromHashToString = Convert.ToBase64String(hash);
-            return fromHashToString;
+            using (var Sha256 = new Rfc2898DeriveBytes(password, 16, 100000, HashAlgorithmName.SHA256))
+            {
+                var hash = Sha256.Salt.Concat(Sha256.GetBytes(32)).ToArray();
+                var fromHashToString = Convert.ToBase64String(hash);
+                return fromHashToString;
+            }
         }
 
         public static string HashPassword(string password)
