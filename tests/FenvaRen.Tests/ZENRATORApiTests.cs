@@ -1,8 +1,10 @@
 using FenvaRen.Core.MainCommon.API;
+using FenvaRen.Core.MainCommon.API.Objects;
 using FenvaRen.Core.MainCommon.Models;
 using System;
 using System.IO;
 using System.Net;
+using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
@@ -74,6 +76,33 @@ namespace FenvaRen.Tests
             Assert.Contains("\"ProductId\":3", request.Body);
             Assert.Equal("abc", result.Result.AccessToken);
             Assert.Equal(7, result.Result.UserId);
+        }
+
+        /// <summary>
+        /// The sync sends the account mapped from the local row, whose PasswordHash holds the
+        /// stored password: neither it nor the security stamp goes out.
+        /// </summary>
+        [Fact]
+        public async Task SyncPostLeavesOutTheAccountsCredentials()
+        {
+            var model = new SynchronizationModel { Account = new account { Id = 5, PasswordHash = "stored-password", SecurityStamp = "stamp-1" } };
+            var request = await ServeOnce(200, "{}",
+                () => ZENRATORApi.Instance.PostAsync<ApiResult<SynchronizationModel>, SynchronizationModel>("synchronization/synchronize", model, "en-US", "token-1"));
+
+            Assert.Contains("\"AccountId\":5", request.Body);
+            Assert.DoesNotContain("stored-password", request.Body);
+            Assert.DoesNotContain("stamp-1", request.Body);
+        }
+
+        [Fact]
+        public void PositionNotRemovedSerializesWithTheDataContractSerializer()
+        {
+            using (var stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(typeof(position)).WriteObject(stream, new position { id = 1 });
+
+                Assert.Contains("\"syncIsRemoved\":false", Encoding.UTF8.GetString(stream.ToArray()));
+            }
         }
 
         [Theory]

@@ -132,6 +132,10 @@ namespace FenvaRen.Core.MainCommon.API.Objects
             set { _pageView = value; }
         }
 
+        /// <summary>
+        /// Credential material: never written to or read from JSON.
+        /// </summary>
+        [JsonIgnore]
         public string PasswordHash
         {
             get
@@ -143,6 +147,7 @@ namespace FenvaRen.Core.MainCommon.API.Objects
                 _passwordHash = value;
             }
         }
+        [JsonIgnore]
         public string SecurityStamp
         {
             get

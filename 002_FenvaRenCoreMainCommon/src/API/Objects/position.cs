@@ -104,11 +104,10 @@ namespace FenvaRen.Core.MainCommon.API.Objects {
         public string contentToUpdate { get; set; }
 
         /// <summary>
-        /// IsRequired true with EmitDefaultValue false makes DataContract serialization of false
-        /// throw, so only true can be written by that serializer.
+        /// Required, so the DataContract serializer writes false as well as true.
         /// </summary>
         [JsonProperty(PropertyName = "SyncIsRemoved")]
-        [DataMember(Name = "syncIsRemoved", IsRequired = true, EmitDefaultValue = false)]
+        [DataMember(Name = "syncIsRemoved", IsRequired = true)]
         public bool syncIsRemoved { get; set; }
 
         [DataMember(Name = "selectionParentOuterHtml", IsRequired = false, EmitDefaultValue = false)]
