@@ -478,13 +478,12 @@ namespace FenvaRen.DA
         }
 
         /// <summary>
-        /// Because this is async void, the handler returns at the first await. RunWorkerCompleted
-        /// and the timer restart can fire before the check finishes. Exceptions after that point do
-        /// not reach the worker either.
+        /// The check runs to its end on the worker's thread, so RunWorkerCompleted and the timer
+        /// restart follow it, and an exception goes to the worker instead of ending the program.
         /// </summary>
-        private async void CheckForUpdatesWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void CheckForUpdatesWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            await CheckForUpdates();
+            CheckForUpdates().GetAwaiter().GetResult();
         }
 
         /// <summary>

@@ -584,10 +584,9 @@ namespace FenvaRen.DA
         }
         public void ContactUs()
         {
-            // Substring(0, 2) assumes a culture setting is saved and is at least two characters
-            // long. Get returns no default, so a missing setting throws. AboutUs passes the full
-            // culture string with an en_US default instead.
-            Process.Start(eReaderUrl + "Home/ContactUs?lang=" + ApplicationSettingUtils.Get(ApplicationSettingsKeys.SelectedCulture).ToString().Substring(0, 2));
+            // Passes the culture's first two letters, with the same en_US default as AboutUs when
+            // no culture was saved.
+            Process.Start(eReaderUrl + "Home/ContactUs?lang=" + ApplicationSettingUtils.GetWithDefaultValue(ApplicationSettingsKeys.SelectedCulture, LanguageResourcesManager.Culture.en_US.CultureString).Substring(0, 2));
             SlideInMenuIsOpen = false;
         }
         public void AboutUs()

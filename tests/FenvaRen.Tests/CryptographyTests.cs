@@ -19,6 +19,9 @@ namespace FenvaRen.Tests
             Assert.Equal(stored, new Cryptography().Encrypt("Pa55word!čć"));
             Assert.NotEqual(stored, new Cryptography().Encrypt("Pa55word!čc"));
             Assert.Equal("Pa55word!čć", new Cryptography().Decrypt(stored));
+
+            var cryptography = new Cryptography();
+            Assert.Equal("Pa55word!čć", cryptography.Decrypt(cryptography.Encrypt("Pa55word!čć")));
         }
 
         /// <summary>

@@ -2,7 +2,9 @@ using FenvaRen.DA;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.Helpers;
 using iTextSharp.text;
+using iTextSharp.text.html.simpleparser;
 using iTextSharp.text.pdf;
+using System;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -10,7 +12,8 @@ using Xunit;
 namespace FenvaRen.Tests
 {
     /// <summary>
-    /// The exported PDF's footer, in the language and time format of the selected culture.
+    /// The exported PDF: its footer, in the language and time format of the selected culture, and
+    /// its images, sized from their style.
     /// </summary>
     public class PdfFooterTests
     {
@@ -73,6 +76,21 @@ namespace FenvaRen.Tests
             Assert.Contains("Licensed for Ana Horvat, Sold by ZENRATOR on ", page);
             Assert.Matches(@"on \d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2} [AP]M\.", page);
             Assert.Contains("Fair use license only", page);
+        }
+
+        [Theory]
+        [InlineData("width: 40px; height: 20px;")]
+        [InlineData("width: 40px;")]
+        public void ImageTakesItsStyledSizeWithWidthFirstOrNoHeight(string style)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg=="));
+            var attributes = new System.util.NullValueDictionary<string, string>();
+            attributes.Add("style", style);
+
+            var image = ((IImageProvider)new ImageThing(new Document())).GetImage(path, attributes, null, null);
+
+            Assert.Equal(style.Contains("height") ? 20f : 1f, image.ScaledHeight);
         }
     }
 }

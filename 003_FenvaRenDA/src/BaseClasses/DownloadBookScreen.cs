@@ -58,6 +58,7 @@ namespace FenvaRen.DA.BaseClasses
             // A book already in progress for any account is not downloaded again; the user is
             // still recorded as waiting so the finish event covers them.
             var canDownload = App.BooksDownloadInProgressByAccount.Where(kvp => kvp.Value.Contains(book.Id)).Select(kvp => kvp.Key).Count() == 0;
+            var alreadyInProgress = !canDownload;
             // Added before the web call so a second request for the same book during the await
             // sees it as in progress.
             App.BooksDownloadInProgressByAccount.AddValueForKey(userId, book.Id);
@@ -83,6 +84,11 @@ namespace FenvaRen.DA.BaseClasses
                 await DownloadBookHelper.DownloadBook(_eventAggregator, userId, App.CurrentUser.UserInfo.AccessToken, book.ProductId, book.Id, addBookToMyBooks, redeemCode, cts, book.ParentId);
 
                 LoggerDA.LogMessage($"wait DownloadBookHelper.DownloadBook END {book.Id}");
+            }
+            else if (!alreadyInProgress)
+            {
+                // No download of this book runs, so no finish event will clear it.
+                App.BooksDownloadInProgressByAccount.RemoveValueForKey(userId, book.Id);
             }
 
             // Re-enabled on every path that returns normally, including skipped downloads; an

@@ -23,6 +23,8 @@ namespace FenvaRen.DA.Helpers
             using (Aes encryptor = Aes.Create())
             {
                
+                // Each call derives the key and IV from the start, so one instance can encrypt and decrypt.
+                pdb.Reset();
                 encryptor.Key = pdb.GetBytes(32);
                 encryptor.IV = pdb.GetBytes(16);
                 using (MemoryStream ms = new MemoryStream())
@@ -47,6 +49,7 @@ namespace FenvaRen.DA.Helpers
             {
 
 
+                pdb.Reset();
                 encryptor.Key = pdb.GetBytes(32);
                 encryptor.IV = pdb.GetBytes(16);
                 using (MemoryStream ms = new MemoryStream())

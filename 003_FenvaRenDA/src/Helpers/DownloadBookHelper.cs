@@ -492,12 +492,13 @@ namespace FenvaRen.DA.Helpers
                     ContentLength = int.Parse(httpRes.Headers.Get("Content-Length"));
                 }
                 // The file is split into ranges of 10,240,000 bytes. A size of 25,000,000 gives
-                // three ranges, starting at 0, 10,240,000 and 20,480,000.
+                // three ranges, starting at 0, 10,240,000 and 20,480,000; each range's last byte
+                // is inclusive, so it ends one before the next range starts.
                 for (int startPos = 0; startPos < ContentLength; startPos += 10240000)
                 {
-                    fileDownloadersList.Add(new FileDownloader(url, startPos, startPos + 10240000));
+                    fileDownloadersList.Add(new FileDownloader(url, startPos, startPos + 10240000 - 1));
                 }
-                await InitalizeThreadList(fileDownloadersList);
+                await InitalizeThreadList(fileDownloadersList, bookId);
                 undoAddToMyBooks = false;
             }
             catch (Exception ex)
@@ -523,30 +524,26 @@ namespace FenvaRen.DA.Helpers
             return string.Empty;
         }
 
-        public async Task InitalizeThreadList(List<FileDownloader> fileDownloaders)
+        public async Task InitalizeThreadList(List<FileDownloader> fileDownloaders, int bookId)
         {
-            List<Thread> thrdList = new List<Thread>();
+            List<Task> thrdList = new List<Task>();
 
             foreach (FileDownloader ent in fileDownloaders)
             {
-                // Each range gets its own thread. The threads are started together and then joined
-                // in order.
-                Thread thrd = new Thread(new ThreadStart(ent.DoDownload));
+                // Each range gets its own task. The tasks are started together and then awaited.
+                Task thrd = Task.Run(ent.DoDownload);
                 thrdList.Add(thrd);
-                thrd.Start();
             }
-            foreach (Thread thrd in thrdList)
-            {
-                // Join blocks the calling thread until every range finishes.
-                thrd.Join();
-            }
+            // Waits until every range finishes; a range that failed throws here.
+            await Task.WhenAll(thrdList);
             var extractedFileDirectoryPath = string.Empty;
-            string zipFilePath = CreateZipFile(58, out extractedFileDirectoryPath);
+            string zipFilePath = CreateZipFile(bookId, out extractedFileDirectoryPath);
 
             foreach (var entry in fileDownloaders)
             {
-                var _memStream = new StreamReader(entry.TempPath).BaseStream;
-                using (var fs = new FileStream(zipFilePath, FileMode.OpenOrCreate))
+                // The ranges are appended in order to the zip, which CreateZipFile left empty.
+                using (var _memStream = new StreamReader(entry.TempPath).BaseStream)
+                using (var fs = new FileStream(zipFilePath, FileMode.Append))
                     await _memStream.CopyToAsync(fs);
             }
             ZipFile.ExtractToDirectory(zipFilePath, extractedFileDirectoryPath);

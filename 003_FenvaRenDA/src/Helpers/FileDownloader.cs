@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using FenvaRen.DA.Common;
 using FenvaRen.DA.DataClasses;
 
@@ -21,7 +22,7 @@ namespace FenvaRen.DA.Helpers
             TempPath = System.IO.Path.GetTempFileName();
             
         }
-        public async void DoDownload()
+        public async Task DoDownload()
         {
             var httpRequest = (HttpWebRequest)WebRequest.Create(Url);
 
@@ -29,13 +30,13 @@ namespace FenvaRen.DA.Helpers
             {
                 httpRequest.Headers.Add(HttpRequestHeader.Authorization, "Bearer " + App.CurrentUser.UserInfo.AccessToken);
             }
-            if(StartRange != 0 && EndRange != 0)
+            if(EndRange != 0)
             {
                 httpRequest.AddRange(StartRange, EndRange);
             }
             
-            var resStream = httpRequest.GetResponse().GetResponseStream();
-
+            using (var response = httpRequest.GetResponse())
+            using (var resStream = response.GetResponseStream())
             using (var fs = new FileStream(TempPath, FileMode.OpenOrCreate))
             {
                 await resStream.CopyToAsync(fs);

@@ -36,18 +36,18 @@ namespace FenvaRen.DA.Helpers
                 if (attrStyle.Key != null)
                 {
                     var val = attrStyle.Value;
+                    // each value ends at the first "px;" after its name; a missing one is not read
                     var indexOfHeight = val.IndexOf("height: ") + 8; // length of "height: "
-                    var heightPx = val.IndexOf("px;");
-                    gotIt = int.TryParse(val.Substring(indexOfHeight, heightPx - indexOfHeight), out height);
+                    var heightPx = indexOfHeight < 8 ? -1 : val.IndexOf("px;", indexOfHeight);
+                    gotIt = int.TryParse(heightPx < 0 ? "" : val.Substring(indexOfHeight, heightPx - indexOfHeight), out height);
 
                     if (gotIt)
                     {
-                        // skip past the height value and its "px;" to read the width
-                        val = val.Substring(heightPx + 3);
+                        // the width may stand before or after the height
                         var indexOfWidth = val.IndexOf("width: ") + 7; // length of "width: "
-                        var widthPx = val.IndexOf("px;");
+                        var widthPx = indexOfWidth < 7 ? -1 : val.IndexOf("px;", indexOfWidth);
 
-                        gotIt = int.TryParse(val.Substring(indexOfWidth, widthPx - indexOfWidth), out width);
+                        gotIt = int.TryParse(widthPx < 0 ? "" : val.Substring(indexOfWidth, widthPx - indexOfWidth), out width);
 
                         // use the styled size when it fits the page, otherwise fit the image to the page
                         if (gotIt && height < pageHeight && width < pageWidth)

@@ -47,8 +47,11 @@ namespace FenvaRen.DA.Helpers {
                     // The regex removes a whole anchor with its inner text and also matches nested
                     // tags inside it, so links in a partial export leave no text behind. The loop
                     // repeats until no "<a href" remains, because one pass may leave anchors that
-                    // the pattern did not match.
-                    while (contentText.Contains("<a href")) {                        
+                    // the pattern did not match, or until a pass removes nothing, as with an anchor
+                    // that is never closed.
+                    string previousText = null;
+                    while (contentText.Contains("<a href") && contentText != previousText) {                        
+                        previousText = contentText;
                         contentText = Regex.Replace(contentText, @"<a\b[^>]+>([^<]*(?:(?!</a)<[^<]*)*)</a>", "");
                     }
                 }

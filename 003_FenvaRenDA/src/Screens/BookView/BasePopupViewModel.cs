@@ -115,14 +115,14 @@ namespace FenvaRen.DA.Screens.BookView
                 {
                     // Second lookup matches entries whose stored file name carries the relative
                     // path prefix, e.g. "OEBPS/note.html" for "note.html". If both lookups find
-                    // nothing, htmlFile is null and the next use throws; SingleOrDefault also
-                    // throws when more than one row matches.
+                    // nothing, the title is the default text; SingleOrDefault throws when more
+                    // than one row matches.
                     htmlFile = context.BookHtmlPages.SingleOrDefault(i => i.BookId == App.ActiveBookId && i.FileName == i.RelativePathFromOpfFile + "/" + FileName);
                 }
                 
 
                 var doc = new HtmlDocument();
-                doc.LoadHtml(htmlFile.Content);
+                doc.LoadHtml(htmlFile?.Content ?? string.Empty);
 
                 var body = doc.DocumentNode.SelectNodes("//body");
                 var headerText = "";

@@ -319,6 +319,14 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                                 BookHelpers bookHelpers = new BookHelpers();
                                 bookHelpers.GetUserBooks(_daDbContext, accountFromDb.AccountId, content.Result.Books, true, true);
                             }
+                            else
+                            {
+                                // Without the initial content there is no account to sign in.
+                                ErrorMessage = string.Empty;
+                                ErrorMessage = string.IsNullOrEmpty(content?.Errors?.MessagesString) ? "The account could not be loaded. Please try again." : content.Errors.MessagesString;
+                                EnabledLoginButton();
+                                return;
+                            }
                         }
                     }
                     else

@@ -256,10 +256,10 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                                 }
                             }
 
-                            // Offset keeps the unadjusted position, the one found in whichever
-                            // string matched, so the next IndexOf starts from there rather than
-                            // from the mapped raw position.
-                            offset = indexOf_TextNode_InContent;
+                            // Offset moves past the unadjusted position, the one found in whichever
+                            // string matched, so the next IndexOf starts after this node rather
+                            // than from the mapped raw position.
+                            offset = indexOf_TextNode_InContent + textToSearch.Length;
                             if (indexOffsetStrongTag > 0)
                             {
                                 indexOf_TextNode_InContent = indexOffsetStrongTag;
@@ -391,7 +391,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                             }
                         }
 
-                        List<string> orderedChapters_and_nonLinearLinks1 = orderedChapters.ToList();
+                        List<string> orderedChapters_and_nonLinearLinks1 = orderedChapters.Except(nonLinearLinks).ToList();
                         orderedChapters_and_nonLinearLinks1.AddRange(nonLinearLinks);
 
                         // The join drops notes whose file is not in the spine. It then orders them
@@ -431,7 +431,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
         /// Returns about 50 chars before the match and the match plus 50 after, extended to the
         /// next space so words are not cut. Example: a match at 120 with length 5 starts at 70; it
         /// takes 105 chars to 175, then runs to the next space. A leading partial word is dropped
-        /// when the start is not at 0.
+        /// when the start is not at 0 and a space comes before the match.
         /// </summary>
         private static string GetSurroundText(int searchTextLength, int indexOfSearchTextInTextNode, string textNode)
         {
@@ -465,7 +465,8 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
             if (startIndex != 0)
             {
                 var firstSpaceIndex = displayText.IndexOf(' ');
-                if (firstSpaceIndex != -1)
+                // Only a space before the match can end the partial word, so the match is kept.
+                if (firstSpaceIndex != -1 && firstSpaceIndex < indexOfSearchTextInTextNode - startIndex)
                 {
                     displayText = displayText.Substring(firstSpaceIndex);
                 }
