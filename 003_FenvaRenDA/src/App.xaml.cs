@@ -206,7 +206,7 @@ namespace FenvaRen.DA
                     updateQueries = streamReader.ReadToEnd();
                 }
                 Exception exception = null;
-                SQLiteCommand command = connection.CreateCommand();
+                using SQLiteCommand command = connection.CreateCommand();
                 // Only script 0 runs statement by statement. Every other file goes to SQLite as a
                 // single command text.
                 if (changesToAppSettings)

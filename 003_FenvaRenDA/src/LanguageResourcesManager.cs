@@ -503,7 +503,7 @@ namespace FenvaRen.DA
                 instance.NoteSearchResults = "Résultats de la recherche des notes";
                 instance.NotesSearchResults = "Résultats de la recherche des notes";
                 instance.NotRead = "Non lu";
-                instance.Of = "de";
+                instance.Of = "de ";
                 instance.Ok = "Ok";
                 instance.Open = "Ouvert";
                 instance.OpenBook = "Livre ouvert";

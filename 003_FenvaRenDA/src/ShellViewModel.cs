@@ -535,9 +535,9 @@ namespace FenvaRen.DA
         }
         public void LogOut()
         {
-            // The context is not disposed here. The flag in the database is cleared before the
-            // in-memory token and ID, while the account ID is still known.
-            var context = new CALREVIODbContext();
+            // The flag in the database is cleared before the in-memory token and ID, while the
+            // account ID is still known.
+            using var context = new CALREVIODbContext();
             var account = context.Accounts
                 .Where(d => d.AccountId == App.CurrentUser.UserInfo.ID)
                 .FirstOrDefault();

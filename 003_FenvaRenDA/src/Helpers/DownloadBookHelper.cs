@@ -146,8 +146,12 @@ namespace FenvaRen.DA.Helpers
                                         var parentBook = dbContext.Books.SingleOrDefault(x => x.BookId == parentId1);
                                         if (parentBook != null)
                                         {
+                                            // The parent's account link may already be gone while its book row stays.
                                             var parentAccountBook = dbContext.AccountBooks.FirstOrDefault(x => x.BookId == parentId1);
-                                            dbContext.AccountBooks.Remove(parentAccountBook);
+                                            if (parentAccountBook != null)
+                                            {
+                                                dbContext.AccountBooks.Remove(parentAccountBook);
+                                            }
 
                                             var parentStyles = dbContext.BookStyleSheets.Where(x => x.BookId == parentId1);
                                             dbContext.BookStyleSheets.RemoveRange(parentStyles);

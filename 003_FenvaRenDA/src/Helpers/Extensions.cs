@@ -121,10 +121,11 @@ namespace FenvaRen.DA.Helpers
             var str = html;
             if (str != null)
             {
-                str = WebUtility.HtmlDecode(str);
                 str = newlines.Replace(str, "><");
                 str = breaks.Replace(str, Environment.NewLine);
                 str = tags.Replace(str, string.Empty);
+                // Decoded only once the tags are gone, so an encoded "<" stays text.
+                str = WebUtility.HtmlDecode(str);
 
                 return str;
             }

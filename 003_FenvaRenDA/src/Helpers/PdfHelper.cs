@@ -17,8 +17,7 @@ namespace FenvaRen.DA.Helpers {
     public class PdfHelper {
         /// <summary>
         /// Builds the PDF in memory and asks for a save location only after the document is
-        /// complete. Any exception outside the file write is swallowed, so a failure leaves no file
-        /// and shows no message.
+        /// complete. A failure leaves no file and shows its message.
         /// </summary>
         public static void GeneratePDF(ExportToPdfModel model)
         {
@@ -83,8 +82,8 @@ namespace FenvaRen.DA.Helpers {
 
                 //saving process
                 if (saveFileDialog.ShowDialog() == true) {
-                    // Only an IOException is reported to the user; other write errors fall through
-                    // to the outer catch and are dropped.
+                    // An IOException is reported here; other write errors fall through to the outer
+                    // catch, which reports them too.
                     try {
                         File.WriteAllBytes(saveFileDialog.FileName, bytes);
                     } catch (IOException exp) {
@@ -92,7 +91,8 @@ namespace FenvaRen.DA.Helpers {
                     }
                 }
 
-            } catch (Exception) {
+            } catch (Exception exp) {
+                MessageBox.Show(exp.Message, "Error");
             }
         }
     }

@@ -181,10 +181,10 @@ namespace FenvaRen.DA.Helpers {
 
                                 //if marking was removed on server it isn't synchronized back in serverMarkings - remove markings marked for removal on desktop too
                                 var guidsToRemoveFromDesktop = serverMarkings.Where(sm => sm.syncIsRemoved).Select(sm => sm.syncGuid);
-                                // && binds tighter than ||, so this removes local soft-deleted
+                                // Of this account's markings, this removes local soft-deleted
                                 // markings that are not pending deletion, plus any marking the
-                                // server reports as removed, whatever its account.
-                                var markingToRemove = dbContext.Markings.Where(m => m.SyncIsRemoved && !m.IsMarkedForDeletion && m.Timestamp < newSyncTimestamp || guidsToRemoveFromDesktop.Contains(m.SyncGuid)).ToList();
+                                // server reports as removed.
+                                var markingToRemove = dbContext.Markings.Where(m => m.AccountId == accountId && (m.SyncIsRemoved && !m.IsMarkedForDeletion && m.Timestamp < newSyncTimestamp || guidsToRemoveFromDesktop.Contains(m.SyncGuid))).ToList();
                                 if (markingToRemove.Count > 0) {
                                     dbContext.Markings.RemoveRange(markingToRemove);
                                 }

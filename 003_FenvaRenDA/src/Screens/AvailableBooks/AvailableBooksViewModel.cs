@@ -673,7 +673,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
 
       if (App.CurrentUser.UserInfo.ID != 0) // User authenticated
       {
-        var dbContext = new CALREVIODbContext();
+        using var dbContext = new CALREVIODbContext();
         AccountBook userBook = dbContext.AccountBooks.SingleOrDefault(x => x.BookId == bookParameter.Id && x.AccountId == CurrentUserId);
 
         if (userBook == null) // User doesn't have this book into his account => Ask to Download

@@ -162,7 +162,7 @@ namespace FenvaRen.DA.Screens.BookView
 
         public Core.DAL.Models.EPubPopupSetting GetPopupSettings()
         {
-            var ADDbContext = new CALREVIODbContext();
+            using var ADDbContext = new CALREVIODbContext();
             // One settings row per account; null when the user has never saved a popup size.
             return ADDbContext.EPubPopupSettings.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID).FirstOrDefault();
         }
@@ -171,7 +171,7 @@ namespace FenvaRen.DA.Screens.BookView
         {
             try
             {
-                var ADDbContext = new CALREVIODbContext();
+                using var ADDbContext = new CALREVIODbContext();
                 // Updates the existing row in place so each account keeps a single settings entry;
                 // a first save inserts the given object as is.
                 var dbPopupSettings = ADDbContext.EPubPopupSettings.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID).FirstOrDefault();

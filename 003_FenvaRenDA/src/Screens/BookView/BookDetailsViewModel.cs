@@ -828,7 +828,8 @@ namespace FenvaRen.DA.Screens.BookView
         {
             HighlightSelectedColorId = 0;
             WebBrowser.ExecuteScriptAsync("desktop.removeHighlight()");
-            ToggleHighlightPalette();
+            // Closes the palette, which stays closed when the main button removed the highlight.
+            IsHighlightPaletteOpen = false;
             HighlightSelectedColor = GetHexColorFromIdForHighlight(HighlightSelectedColorId);
         }
 
@@ -854,7 +855,7 @@ namespace FenvaRen.DA.Screens.BookView
         {
             AnnotateWithHighlightSelectedColorId = 0;
             WebBrowser.ExecuteScriptAsync("desktop.removeAnnotateWithHighlight()");
-            ToggleAnnotateWithHighlightPalette();
+            IsAnnotateWithHighlightPalettePaletteOpen = false;
             AnnotateWithHighlightSelectedColor = GetHexColorFromIdForAnnotateWithHighlight(AnnotateWithHighlightSelectedColorId);
         }
 

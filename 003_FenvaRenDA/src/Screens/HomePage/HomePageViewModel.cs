@@ -112,6 +112,7 @@ namespace FenvaRen.DA.Screens.HomePage
             if (availableBooksResult.IsSuccess && availableBooksResult.Result != null)
             {
                 _bannerImage = new BitmapImage(new Uri(availableBooksResult.Result.Featured.Image));
+                NotifyOfPropertyChange(() => BannerImage);
                 _categories = new BindableCollection<category>(availableBooksResult.Result.Categories);
                 foreach (var item in _categories)
                 {
@@ -123,6 +124,8 @@ namespace FenvaRen.DA.Screens.HomePage
                 // Only books flagged featured are kept, even though the request already asked for
                 // featured ones.
                 _featuredBooks = new BindableCollection<book>(availableBooksResult.Result.Books.Where(x => x.featured == true));
+                // A reload starts again at the first page, which the new list always has.
+                count = 0;
                 MakeList();
             }
         }
@@ -137,7 +140,6 @@ namespace FenvaRen.DA.Screens.HomePage
             if (online)
             {
                 InitData();
-                NotifyOfPropertyChange(() => BannerImage);
             }
         }
 
@@ -191,6 +193,7 @@ namespace FenvaRen.DA.Screens.HomePage
         {
             if (InternetConnectionHelper.IsConnectedOnInternet())
             {
+                HomePageNoConnectionVisibility = Visibility.Collapsed;
                 InitData();
             }
         }

@@ -570,7 +570,7 @@ namespace FenvaRen.DA.Screens.MyBooks
         {
             PageIndex = 1;
 
-            var myBookService = new MyBookService();
+            using var myBookService = new MyBookService();
             AtLeastOneBookIsExpired = myBookService.AtLeastOneBookIsExpired();
 
             ActiveGetTypeEnum = GetAccountActiveGetTypeEnum();
@@ -934,7 +934,7 @@ namespace FenvaRen.DA.Screens.MyBooks
         /// </summary>
         public void UpdateMyBooksEmptyPageVisibility()
         {
-            MyBookService myBookService = new MyBookService();
+            using MyBookService myBookService = new MyBookService();
             bool atLeastOneBookIsDownloaded;
             if (!myBookService.UserHasAtLeastOneBook())
             {

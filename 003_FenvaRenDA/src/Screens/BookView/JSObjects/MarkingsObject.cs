@@ -142,7 +142,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 var dbModel = autoMapper.Map<position, Marking>(positionModelObject);
                 // The collection initializer adds dbModel to the Markings set, so SaveChanges
                 // inserts it.
-                var db = new CALREVIODbContext
+                using var db = new CALREVIODbContext
                 {
                     Markings = { dbModel }
                 };
@@ -163,7 +163,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 // The result is not used. Because Single throws when the book row is missing, a
                 // missing book still ends in the catch and returns success false.
                 GetSpineElements(bookId);
-                var db = new CALREVIODbContext();
+                using var db = new CALREVIODbContext();
                 // Bookmarks are ordered by chapter text first, then by character start within a
                 // chapter.
                 var models = db.Markings.Where(x => x.BookId == bookId && x.Type == 1 && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).OrderBy(x => x.ChapterId).ThenBy(x => x.CharIndexStart).ToList();
@@ -185,7 +185,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 // takes the bare Guid text.
                 Guid syncGuid = JsonConvert.DeserializeObject<Guid>(bookmarkId);
                 int userId = App.CurrentUser.UserInfo.ID;
-                var db = new CALREVIODbContext();
+                using var db = new CALREVIODbContext();
                 var model = db.Markings.FirstOrDefault(x => x.SyncGuid == syncGuid && x.AccountId == userId);
                 var positionModel = autoMapper.Map<Marking, position>(model);
                 return JsonConvert.SerializeObject(new { itemValue = positionModel, success = true });
@@ -202,7 +202,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             {
                 Guid syncGuid = JsonConvert.DeserializeObject<Guid>(bookmarkId);
                 int userId = App.CurrentUser.UserInfo.ID;
-                var db = new CALREVIODbContext();
+                using var db = new CALREVIODbContext();
                 var model = db.Markings.FirstOrDefault(x => x.SyncGuid == syncGuid && x.AccountId == userId);
                 // When no marking matches this Guid for the current user, model is null and the
                 // exception message is returned in the catch.
@@ -222,7 +222,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             try
             {
                 GetSpineElements(App.ActiveBookId);
-                var db = new CALREVIODbContext();
+                using var db = new CALREVIODbContext();
                 //Each user has own highlights and underlines
                 List<Marking> models = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.Type == 3 && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).ToList();
                 // An ungrouped marking is keyed by its own MarkingId, so it forms a group of one
@@ -271,7 +271,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 // success false.
                 var highlightGuid = new Guid(highlightId);
                 int userId = App.CurrentUser.UserInfo.ID;
-                var db = new CALREVIODbContext();
+                using var db = new CALREVIODbContext();
                 var model = db.Markings.FirstOrDefault(x => x.SyncGuid == highlightGuid && x.AccountId == userId);
                 var positionModel = autoMapper.Map<Marking, position>(model);
                 return JsonConvert.SerializeObject(new { itemValue = positionModel, success = true });
@@ -284,7 +284,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
 
         public string GetMarkings(string chapterId)
         {
-            var db = new CALREVIODbContext();
+            using var db = new CALREVIODbContext();
             //Each user has own highlights and underlines
             var model = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.AccountId == App.CurrentUser.UserInfo.ID && x.ChapterId == chapterId && !x.SyncIsRemoved).ToList();
             // Only these marking types are sent to the page. Rows of any other type in the chapter
@@ -302,7 +302,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             try
             {
                 GetSpineElements(App.ActiveBookId);
-                var db = new CALREVIODbContext();
+                using var db = new CALREVIODbContext();
                 // The ToList runs before the sort, so the ordering is done in memory with string
                 // order on ChapterId.
                 var models = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.Type == 4 && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).ToList().OrderBy(x => x.ChapterId).ThenBy(x => x.CharIndexStart);
@@ -319,7 +319,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
         List<string> GetSpineElements(int bookId)
         {
             List<string> result = new List<string>();
-            var db = new CALREVIODbContext();
+            using var db = new CALREVIODbContext();
             // Single throws unless exactly one book row has this id.
             Book book = db.Books.Where<Book>(i => i.BookId == bookId).Single();
             XDocument OPFManifest = XDocument.Parse(book.ManifestElementContent);

@@ -64,7 +64,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
         /// </summary>
         public string GetChapterDataForPopUpView()
         {
-            var db = new CALREVIODbContext();
+            using var db = new CALREVIODbContext();
             var book = db.Books.SingleOrDefault(i => i.BookId == App.ActiveBookId);
             var bookHtmlPage = db.BookHtmlPages.SingleOrDefault(i => i.BookId == App.ActiveBookId && i.FileName == this.FileName);
             // A second lookup joins the page's relative folder with the requested name, for
@@ -279,7 +279,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             var content = "";
 
             var cssContents = new List<BookStyleSheet>();
-            var db = new CALREVIODbContext();
+            using var db = new CALREVIODbContext();
             foreach (var href in styleNodesHref)
             {
                 //some of style sheets href has it's title value without ../
