@@ -98,13 +98,12 @@ namespace FenvaRen.Core.MainCommon.API
                   );
             }
 
+            // Every other non-success status is reported as a 500 result.
             //Creates an object of Type ApiResult<T> with the ErrorModel argument and HttpStatusCode enum argument
-            var errorResult = (T)Activator.CreateInstance(
+            return (T)Activator.CreateInstance(
                   typeof(T),
                   new object[] { new ErrorModel("500 Server error."), HttpStatusCode.InternalServerError }
                   );
-            // Every other non-success status is reported as a 500 result.
-            return errorResult;
         }
 
         /// <summary>
@@ -138,9 +137,7 @@ namespace FenvaRen.Core.MainCommon.API
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     HttpResponseMessage result = await client.GetAsync(this.BuildActionUri(action));
 
-                    T resultObj = await GetReturnObjectFromJson<T>(result);
-
-                    return resultObj;
+                    return await GetReturnObjectFromJson<T>(result);
                 }
                 catch (Exception)
                 {
@@ -178,11 +175,9 @@ namespace FenvaRen.Core.MainCommon.API
                 // Invokes the server's API method action and reads the result
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                HttpResponseMessage result = await client.GetAsync(this.BuildActionUri(action));
-
                 // The response is returned after its client has been disposed; only the response
                 // itself belongs to the caller.
-                return result;
+                return await client.GetAsync(this.BuildActionUri(action));
             }
         }
 
@@ -222,8 +217,7 @@ namespace FenvaRen.Core.MainCommon.API
                     // PostAsJsonAsync comes from System.Net.Http.Formatting and serializes data as
                     // JSON.
                     var result = await client.PostAsJsonAsync(this.BuildActionUri(action), data);
-                    T resultObj = await GetReturnObjectFromJson<T>(result);
-                    return resultObj;
+                    return await GetReturnObjectFromJson<T>(result);
                 }
                 catch (Exception)
                 {

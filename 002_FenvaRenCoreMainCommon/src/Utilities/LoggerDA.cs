@@ -27,9 +27,8 @@ namespace FenvaRen.Core.MainCommon.Utilities
                 if (File.Exists(filePath))
                 {
                     FileInfo f = new FileInfo(filePath);
-                    long s1 = f.Length;
                     // If file size is bigger than 2 MB, then clean it
-                    if (Decimal.Divide(s1, 1024 * 1024) > 2)
+                    if (Decimal.Divide(f.Length, 1024 * 1024) > 2)
                     {
                         // The file is emptied rather than deleted. For example, 3,145,728 bytes /
                         // 1,048,576 = 3, which is over 2, so the file is cleared before this
