@@ -88,7 +88,7 @@ namespace FenvaRen.Tests
             var attributes = new System.util.NullValueDictionary<string, string>();
             attributes.Add("style", style);
 
-            var image = ((IImageProvider)new ImageThing(new Document())).GetImage(path, attributes, null, null);
+            var image = ((IImageProvider)new PdfImageProvider(new Document())).GetImage(path, attributes, null, null);
 
             Assert.Equal(style.Contains("height") ? 20f : 1f, image.ScaledHeight);
         }

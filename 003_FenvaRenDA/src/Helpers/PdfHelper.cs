@@ -59,7 +59,7 @@ namespace FenvaRen.DA.Helpers {
                 var htmlContext = new System.util.NullValueDictionary<string, object>();
                 // HTMLWorker looks up "img_provider" in this map to resolve image sources while
                 // parsing.
-                htmlContext.Add("img_provider", new ImageThing(document));
+                htmlContext.Add("img_provider", new PdfImageProvider(document));
 
                 //parsiranje tekstualnog sadrzaja u pdf elemente
                 var elements = HtmlWorker.ParseToList(new StringReader(contentText), null, htmlContext);

@@ -5,11 +5,11 @@ using System.Linq;
 
 namespace FenvaRen.DA.Helpers
 {
-    public class ImageThing : IImageProvider
+    public class PdfImageProvider : IImageProvider
     {
         private iTextSharp.text.Document MainDoc;
 
-        public ImageThing(iTextSharp.text.Document doc)
+        public PdfImageProvider(iTextSharp.text.Document doc)
         {
             MainDoc = doc;
         }
