@@ -395,24 +395,24 @@ namespace FenvaRen.DA
         /// before Synchronize runs, so a request made during that sync triggers the next pass
         /// immediately.
         /// </summary>
-        public async Task PeriodicFooAsync()
+        public async Task PeriodicSyncAsync()
         {
             int delay = 60000;
-            LoggerDA.LogMessage("App.PeriodicFooAsync: _synchonizer.JumpTheWaithingForNextSyncOperation " + $"{_synchonizer.JumpTheWaithingForNextSyncOperation}");
+            LoggerDA.LogMessage("App.PeriodicSyncAsync: _synchonizer.JumpTheWaithingForNextSyncOperation " + $"{_synchonizer.JumpTheWaithingForNextSyncOperation}");
             while (true)
             {
-                LoggerDA.LogMessage("App.PeriodicFooAsync: _synchonizer.JumpTheWaithingForNextSyncOperation " + $"{_synchonizer.JumpTheWaithingForNextSyncOperation}");
+                LoggerDA.LogMessage("App.PeriodicSyncAsync: _synchonizer.JumpTheWaithingForNextSyncOperation " + $"{_synchonizer.JumpTheWaithingForNextSyncOperation}");
                 if (!_synchonizer.JumpTheWaithingForNextSyncOperation)
                 {
-                    LoggerDA.LogMessage("App.PeriodicFooAsync: waiting " + $"{delay / 1000} sec");
+                    LoggerDA.LogMessage("App.PeriodicSyncAsync: waiting " + $"{delay / 1000} sec");
                     await Task.Delay(delay);
                 }
                 _synchonizer.JumpTheWaithingForNextSyncOperation = false;
-                LoggerDA.LogMessage("App.PeriodicFooAsync: Running Synchronize");
+                LoggerDA.LogMessage("App.PeriodicSyncAsync: Running Synchronize");
                 SyncStatus result = await _synchonizer.Synchronize();
                 if (result == SyncStatus.NotAuthenticated)
                 {
-                    LoggerDA.LogMessage("App.PeriodicFooAsync: SyncStatus.NotAuthenticated -> logging out");
+                    LoggerDA.LogMessage("App.PeriodicSyncAsync: SyncStatus.NotAuthenticated -> logging out");
                     App.EventAggregator?.PublishOnCurrentThread("LogoutUser");
                 }
             }
@@ -437,8 +437,8 @@ namespace FenvaRen.DA
         {
             try
             {
-                int userLastHistoryToKeep = 30;
-                int bookLastHistoryToKeep = 1;
+                int lastPageReadEntriesToKeep = 30;
+                int bookmarkAddedEntriesToKeep = 1;
 
                 using (var db = new CALREVIODbContext())
                 {
@@ -449,9 +449,9 @@ namespace FenvaRen.DA
                     userGroupedHistory.ForEach(g =>
                     {
                         // LastPageRead --> keep 30
-                        userHistoryToDelete.AddRange(g.Where(x => x.ActionType == (int)Enums.EPubHistoryActionTypes.LastPageRead).Skip(userLastHistoryToKeep).ToList());
+                        userHistoryToDelete.AddRange(g.Where(x => x.ActionType == (int)Enums.EPubHistoryActionTypes.LastPageRead).Skip(lastPageReadEntriesToKeep).ToList());
                         // BookmarkAdded --> keep 1
-                        userHistoryToDelete.AddRange(g.Where(x => x.ActionType == (int)Enums.EPubHistoryActionTypes.BookmarkAdded).Skip(bookLastHistoryToKeep).ToList());
+                        userHistoryToDelete.AddRange(g.Where(x => x.ActionType == (int)Enums.EPubHistoryActionTypes.BookmarkAdded).Skip(bookmarkAddedEntriesToKeep).ToList());
                     });
 
                     if (userHistoryToDelete.Count() > 0)
@@ -575,7 +575,7 @@ namespace FenvaRen.DA
             InitializeCheckForUpdatesBackgroundWorker();
             // Neither call is awaited, so the loop and the first update check run alongside the
             // rest of startup.
-            PeriodicFooAsync();
+            PeriodicSyncAsync();
             InitializeDeleteHistoryTimer();
             InitializeCheckForUpdatesTimer();
             CheckForUpdates();
@@ -588,17 +588,17 @@ namespace FenvaRen.DA
         }
         private void SetUnhandledExceptionsEvents()
         {
-            AppDomain.CurrentDomain.UnhandledException += (object sender, UnhandledExceptionEventArgs exception) =>
+            AppDomain.CurrentDomain.UnhandledException += (object sender, UnhandledExceptionEventArgs args) =>
             {
-                LogUnhandledException((Exception)exception.ExceptionObject, "AppDomain.CurrentDomain.UnhandledException");
+                LogUnhandledException((Exception)args.ExceptionObject, "AppDomain.CurrentDomain.UnhandledException");
             };
-            this.DispatcherUnhandledException += (object sender, DispatcherUnhandledExceptionEventArgs exception) =>
+            this.DispatcherUnhandledException += (object sender, DispatcherUnhandledExceptionEventArgs args) =>
             {
-                LogUnhandledException(exception.Exception, "Application.Current.DispatcherUnhandledException");
+                LogUnhandledException(args.Exception, "Application.Current.DispatcherUnhandledException");
             };
-            System.Threading.Tasks.TaskScheduler.UnobservedTaskException += (object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs exception) =>
+            System.Threading.Tasks.TaskScheduler.UnobservedTaskException += (object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs args) =>
             {
-                LogUnhandledException(exception.Exception, "TaskScheduler.UnobservedTaskException");
+                LogUnhandledException(args.Exception, "TaskScheduler.UnobservedTaskException");
             };
         }
     }

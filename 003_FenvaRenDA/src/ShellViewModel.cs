@@ -391,11 +391,11 @@ namespace FenvaRen.DA
         private static IEnumerable<BookForMenuItem> GetRecentBooks()
         {
             IOrderedEnumerable<book> recentBooks;
-            using (var ms = new Screens.MyBooks.MyBookService())
+            using (var myBookService = new Screens.MyBooks.MyBookService())
             {
                 // The query runs lazily. Enumeration happens after the service is disposed, so
                 // this works only if GetBooks returns results that are already materialised.
-                recentBooks = ms.GetBooks(getTypeEnum.RecentlyRead).OrderByDescending(x => x.DateLastRead);
+                recentBooks = myBookService.GetBooks(getTypeEnum.RecentlyRead).OrderByDescending(x => x.DateLastRead);
             }
 
             
