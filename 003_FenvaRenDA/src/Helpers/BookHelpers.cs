@@ -20,30 +20,30 @@ namespace FenvaRen.DA.Helpers
         /// books without a bookId are skipped. When createAccountBookEntities is true,
         /// accountCodeId and datePurchased must have values, or .Value throws.
         /// </summary>
-        internal void GetUserBooks(CALREVIODbContext daDbContext, int accountId, List<FenvaRen.Core.MainCommon.API.Objects.book> userbooks, bool createAccountBookEntities, bool downloadCoverImages = false)
+        internal void AddUserBooks(CALREVIODbContext daDbContext, int accountId, List<FenvaRen.Core.MainCommon.API.Objects.book> userbooks, bool createAccountBookEntities, bool downloadCoverImages = false)
         {
             if (userbooks != null)
             {
                 // Loads local book ids once, so each server book is checked in memory rather than
                 // with a query of its own.
-                var currentLocalEntityBooks = daDbContext.Books.Select(b => b.BookId).ToList();
+                var localBookIds = daDbContext.Books.Select(b => b.BookId).ToList();
                 var currentAccountUsedAccountBookIds = daDbContext.AccountBooks.Where(ab => ab.AccountId == accountId).Select(ab => ab.AccountBookId).ToList();
                 var userBooksWithBookId = userbooks.Where(ub => ub.bookId.HasValue).ToList();
                 foreach (var serverBook in userBooksWithBookId)
                 {
-                    if (!currentLocalEntityBooks.Contains(serverBook.bookId.Value))
+                    if (!localBookIds.Contains(serverBook.bookId.Value))
                     {
-                        var book2ImportInEntiy = AutoMapper.Mapper.Map<FenvaRen.Core.MainCommon.API.Objects.book, FenvaRen.DA.Core.DAL.Models.Book>(serverBook);
-                        book2ImportInEntiy.IsComplete = false;
+                        var newBook = AutoMapper.Mapper.Map<FenvaRen.Core.MainCommon.API.Objects.book, FenvaRen.DA.Core.DAL.Models.Book>(serverBook);
+                        newBook.IsComplete = false;
                         if (downloadCoverImages)
                         {
-                            book2ImportInEntiy.Cover = GetCoverImage(book2ImportInEntiy.Cover, book2ImportInEntiy.BookId);
+                            newBook.Cover = GetCoverImage(newBook.Cover, newBook.BookId);
                         }
-                        daDbContext.Books.Add(book2ImportInEntiy);
+                        daDbContext.Books.Add(newBook);
                         // The new row is not yet saved, so the Books query would not see it;
                         // recording the id here stops a repeated bookId in the same list being
                         // added twice.
-                        currentLocalEntityBooks.Add(serverBook.bookId.Value);
+                        localBookIds.Add(serverBook.bookId.Value);
                     }
                     if (createAccountBookEntities)
                     {

@@ -30,13 +30,10 @@ namespace FenvaRen.DA.Helpers
         {
             var zippedfilePath = string.Empty;
             var extractedFileDirectoryPath = string.Empty;
-            // Copies of the ids are what the queries and lambdas below capture.
-            var bookId1 = bookId;
-            var parentId1 = parentId;
             var isSuccessfullyDownloaded = false;
             var errorMessage = string.Empty;
 
-            GetDirectoriesAndFilePaths(bookId1, out zippedfilePath, out extractedFileDirectoryPath);
+            GetDirectoriesAndFilePaths(bookId, out zippedfilePath, out extractedFileDirectoryPath);
 
             try
             {
@@ -68,7 +65,7 @@ namespace FenvaRen.DA.Helpers
                         {
                             using (var dbContext = new CALREVIODbContext())
                             {
-                                var dbBook = dbContext.Books.SingleOrDefault(b => b.BookId == bookId1);
+                                var dbBook = dbContext.Books.SingleOrDefault(b => b.BookId == bookId);
                                 bool bookExistsInDb = dbBook != null;
 
                                 var getBookContent = await ApiHelpers.Instance.ProcessGetAsyncResult<ApiResult<SynchronizationModel>>(eventAggregator,
@@ -86,7 +83,7 @@ namespace FenvaRen.DA.Helpers
                                         // The book is looked up again after the awaited sync call,
                                         // so a row that exists by now is reused rather than added
                                         // a second time.
-                                        dbBook = dbContext.Books.SingleOrDefault(b => b.BookId == bookId1);
+                                        dbBook = dbContext.Books.SingleOrDefault(b => b.BookId == bookId);
                                     }
                                     bookExistsInDb = dbBook != null;
 
@@ -141,29 +138,29 @@ namespace FenvaRen.DA.Helpers
                                     }
 
                                     //------------ delete any crap from parent
-                                    if (parentId1 != 0)
+                                    if (parentId != 0)
                                     {
-                                        var parentBook = dbContext.Books.SingleOrDefault(x => x.BookId == parentId1);
+                                        var parentBook = dbContext.Books.SingleOrDefault(x => x.BookId == parentId);
                                         if (parentBook != null)
                                         {
                                             // The parent's account link may already be gone while its book row stays.
-                                            var parentAccountBook = dbContext.AccountBooks.FirstOrDefault(x => x.BookId == parentId1);
+                                            var parentAccountBook = dbContext.AccountBooks.FirstOrDefault(x => x.BookId == parentId);
                                             if (parentAccountBook != null)
                                             {
                                                 dbContext.AccountBooks.Remove(parentAccountBook);
                                             }
 
-                                            var parentStyles = dbContext.BookStyleSheets.Where(x => x.BookId == parentId1);
+                                            var parentStyles = dbContext.BookStyleSheets.Where(x => x.BookId == parentId);
                                             dbContext.BookStyleSheets.RemoveRange(parentStyles);
 
-                                            var parentPages = dbContext.BookHtmlPages.Where(x => x.BookId == parentId1);
+                                            var parentPages = dbContext.BookHtmlPages.Where(x => x.BookId == parentId);
                                             dbContext.BookHtmlPages.RemoveRange(parentPages);
 
 
-                                            var parentHistories = dbContext.EPubActivityHistories.Where(x => x.BookId == parentId1);
+                                            var parentHistories = dbContext.EPubActivityHistories.Where(x => x.BookId == parentId);
                                             dbContext.EPubActivityHistories.RemoveRange(parentHistories);
 
-                                            var parentMarkings = dbContext.Markings.Where(x => x.BookId == parentId1);
+                                            var parentMarkings = dbContext.Markings.Where(x => x.BookId == parentId);
                                             dbContext.Markings.RemoveRange(parentMarkings);
 
                                             dbContext.Books.Remove(parentBook);
@@ -194,8 +191,7 @@ namespace FenvaRen.DA.Helpers
                     }
                     else
                     {
-                        var statusCode = getZip.StatusCode;
-                        errorMessage = statusCode.ToString();
+                        errorMessage = getZip.StatusCode.ToString();
                     }
                 }
 
@@ -221,17 +217,17 @@ namespace FenvaRen.DA.Helpers
             if (!((isSuccessfullyDownloaded || cts.IsCancellationRequested) && (!isSuccessfullyDownloaded || !cts.IsCancellationRequested)))
             {
                 await UndoAddToMyBooksAndDownload(eventAggregator, addToMyBooks, userId,
-                    accessToken, productId, bookId1, code,
+                    accessToken, productId, bookId, code,
                     zippedfilePath, extractedFileDirectoryPath);
             }
 
-            LogErrorMessage(bookId1, isSuccessfullyDownloaded, errorMessage);
+            LogErrorMessage(bookId, isSuccessfullyDownloaded, errorMessage);
 
             eventAggregator.PublishOnCurrentThread(new BookDownloadedEvent(
                   new BookDownloadedEvent.BookDownloadedParameters()
                   {
                       AccountId = userId,
-                      BookId = bookId1,
+                      BookId = bookId,
                       IsSuccessfullyDownloaded = isSuccessfullyDownloaded
                   }));
         }
@@ -310,9 +306,8 @@ namespace FenvaRen.DA.Helpers
             return filesFound;
         }
 
-        private static async Task ConvertVideoFromPath(string filePath)
+        private static async Task ConvertVideoFromPath(string inputVideoPath)
         {
-            string inputVideoPath = filePath;
             var fileName = Path.GetFileName(inputVideoPath);
             var fileNameWithoutExtesion = Path.GetFileNameWithoutExtension(inputVideoPath);
             // Every occurrence of the file name in the path is replaced. For example,
@@ -365,12 +360,12 @@ namespace FenvaRen.DA.Helpers
                 var deleteZipAndExtractedDirectory = true;
                 if (addToMyBooks)
                 {
-                    var activateApplicationResPopUp = await ApiHelpers.Instance.ProcessPostAsyncResult<ApiResult<bool>, RemoveCodeRedeemedAppModel>(eventAggregator,
+                    var removeCodeResult = await ApiHelpers.Instance.ProcessPostAsyncResult<ApiResult<bool>, RemoveCodeRedeemedAppModel>(eventAggregator,
                     "codes/removeCodeRedeemedApp", new RemoveCodeRedeemedAppModel { ProductID = productId, Code = code }, accessToken);
 
                     // When the server does not confirm the removal, the files are kept, because
                     // the purchase is still registered.
-                    if (!activateApplicationResPopUp.IsSuccess || !activateApplicationResPopUp.Result)
+                    if (!removeCodeResult.IsSuccess || !removeCodeResult.Result)
                     {
                         deleteZipAndExtractedDirectory = false;
                     }
@@ -502,7 +497,7 @@ namespace FenvaRen.DA.Helpers
                 {
                     fileDownloadersList.Add(new FileDownloader(url, startPos, startPos + 10240000 - 1));
                 }
-                await InitalizeThreadList(fileDownloadersList, bookId);
+                await DownloadRangesAndExtract(fileDownloadersList, bookId);
                 undoAddToMyBooks = false;
             }
             catch (Exception ex)
@@ -514,41 +509,40 @@ namespace FenvaRen.DA.Helpers
             finally
             {
                 // Temporary range files are deleted on every path, including after an exception.
-                foreach (var entries in fileDownloadersList)
+                foreach (var downloader in fileDownloadersList)
                 {
-                    FileInfo info = new FileInfo(entries.TempPath);
+                    FileInfo info = new FileInfo(downloader.TempPath);
                     info.Delete();
                 }
             }
             if (undoAddToMyBooks)
             {
-                var activateApplicationResPopUp = await ApiHelpers.Instance.ProcessPostAsyncResult<ApiResult<bool>, RemoveCodeRedeemedAppModel>(eventAggregator,
+                await ApiHelpers.Instance.ProcessPostAsyncResult<ApiResult<bool>, RemoveCodeRedeemedAppModel>(eventAggregator,
                   "codes/removeCodeRedeemedApp", new RemoveCodeRedeemedAppModel { ProductID = productId, Code = code }, accessToken);
             }
             return string.Empty;
         }
 
-        public async Task InitalizeThreadList(List<FileDownloader> fileDownloaders, int bookId)
+        public async Task DownloadRangesAndExtract(List<FileDownloader> fileDownloaders, int bookId)
         {
-            List<Task> thrdList = new List<Task>();
+            List<Task> downloadTasks = new List<Task>();
 
-            foreach (FileDownloader ent in fileDownloaders)
+            foreach (FileDownloader downloader in fileDownloaders)
             {
                 // Each range gets its own task. The tasks are started together and then awaited.
-                Task thrd = Task.Run(ent.DoDownload);
-                thrdList.Add(thrd);
+                downloadTasks.Add(Task.Run(downloader.DoDownload));
             }
             // Waits until every range finishes; a range that failed throws here.
-            await Task.WhenAll(thrdList);
+            await Task.WhenAll(downloadTasks);
             var extractedFileDirectoryPath = string.Empty;
             string zipFilePath = CreateZipFile(bookId, out extractedFileDirectoryPath);
 
             foreach (var entry in fileDownloaders)
             {
                 // The ranges are appended in order to the zip, which CreateZipFile left empty.
-                using (var _memStream = new StreamReader(entry.TempPath).BaseStream)
+                using (var rangeStream = new StreamReader(entry.TempPath).BaseStream)
                 using (var fs = new FileStream(zipFilePath, FileMode.Append))
-                    await _memStream.CopyToAsync(fs);
+                    await rangeStream.CopyToAsync(fs);
             }
             ZipFile.ExtractToDirectory(zipFilePath, extractedFileDirectoryPath);
         }

@@ -140,9 +140,8 @@ namespace FenvaRen.DA.Helpers
 
         public static string FirstLetterOfEachWordToUpper(this string str)
         {
-            str = Regex.Replace(str, @"(^\w)|(\s\w)",
+            return Regex.Replace(str, @"(^\w)|(\s\w)",
                 m => m.Value.ToUpper());
-            return str;
         }
     }
 }

@@ -103,7 +103,7 @@ namespace FenvaRen.DA.Helpers {
                     var account = dbContext.Accounts.SingleOrDefault(a => a.AccountId == accountId);
                     // Account settings are sent only if they changed since the last sync;
                     // otherwise null goes to the server.
-                    var accountActual = account != null && account.Timestamp >= lastSyncTimestamp && account.Timestamp < newSyncTimestamp ? 
+                    var changedAccount = account != null && account.Timestamp >= lastSyncTimestamp && account.Timestamp < newSyncTimestamp ? 
                                        AutoMapper.Mapper.Map<Account, account>(account) : null;
                     // All local markings are loaded so they can be compared against the server
                     // list, but only those changed since the last sync are sent.
@@ -115,7 +115,7 @@ namespace FenvaRen.DA.Helpers {
                                                                                                                             m.Timestamp >= lastSyncTimestamp && m.Timestamp < newSyncTimestamp));
 
                     var actionResult = await ApiHelpers.Instance.ProcessPostAsyncResult<ApiResult<SynchronizationModel>, SynchronizationModel>(App.EventAggregator, "synchronization/synchronize",
-                                                                                                       new SynchronizationModel(accountActual,
+                                                                                                       new SynchronizationModel(changedAccount,
                                                                                                                                 App.CurrentUser.UserInfo.AccountApplicationId,
                                                                                                                                 desktopMarkings.Where(dm => dm.timestamp >= lastSyncTimestamp).ToList(),
                                                                                                                                 desktopHistoryPosition,
@@ -123,15 +123,14 @@ namespace FenvaRen.DA.Helpers {
                                                                                                                                 lastSyncTimestamp,
                                                                                                                                 newSyncTimestamp),
                                                                                                        App.CurrentUser.UserInfo.AccessToken);
-                    var sync = actionResult;
-                    if (sync != null && sync.IsSuccess) {
-                        var syncModel = sync.Result;
+                    if (actionResult != null && actionResult.IsSuccess) {
+                        var syncModel = actionResult.Result;
                         if (syncModel != null) {
                             LoggerDA.LogMessage("Synchronize() synchronization/synchronize, syncModel != null");
 
                             //fetch books from server
                             if (syncModel.Books != null && syncModel.Books.Count > 0) {
-                                new BookHelpers().GetUserBooks(dbContext, accountId, syncModel.Books, false, true);
+                                new BookHelpers().AddUserBooks(dbContext, accountId, syncModel.Books, false, true);
                             }
 
                             //update account books
@@ -150,33 +149,33 @@ namespace FenvaRen.DA.Helpers {
                                 // that the comparer treats as newer or changed; those are the ones
                                 // updated in place below.
                                 var serverMarkingsForUpdate = serverMarkingsToCheck.Intersect(desktopMarkings, new PositionSyncTimestampModelComparer()).ToList();
-                                var desktopMarkingOnlyOnServer = AutoMapper.Mapper.Map<List<position>, List<Marking>>(serverMarkingsToCheck.Where(m => !desktopMarkings.Select(sm => sm.syncGuid).Contains(m.syncGuid)).ToList());
-                                if (desktopMarkingOnlyOnServer.Count > 0) {
+                                var markingsOnlyOnServer = AutoMapper.Mapper.Map<List<position>, List<Marking>>(serverMarkingsToCheck.Where(m => !desktopMarkings.Select(sm => sm.syncGuid).Contains(m.syncGuid)).ToList());
+                                if (markingsOnlyOnServer.Count > 0) {
                                     // AddOrUpdate keyed on SyncGuid inserts markings that exist
                                     // only on the server and avoids duplicates if a row with that
                                     // guid already exists.
-                                    dbContext.Markings.AddOrUpdate(m => m.SyncGuid, desktopMarkingOnlyOnServer.ToArray());
+                                    dbContext.Markings.AddOrUpdate(m => m.SyncGuid, markingsOnlyOnServer.ToArray());
                                 }
 
                                 //update desktop markings with changes from server
-                                foreach (var markingForUpdateOnDesktop in serverMarkingsForUpdate) {
+                                foreach (var serverMarking in serverMarkingsForUpdate) {
                                     // SingleOrDefault can return null here, for example if the
                                     // guid belongs to another account.
-                                    var markingForUpdate = dbContext.Markings.SingleOrDefault(m => m.SyncGuid == markingForUpdateOnDesktop.syncGuid && m.AccountId == accountId);
+                                    var markingForUpdate = dbContext.Markings.SingleOrDefault(m => m.SyncGuid == serverMarking.syncGuid && m.AccountId == accountId);
                                     // A marking that has a note only takes the note text from the
                                     // server; a plain highlight takes its range, content and group
                                     // instead.
                                     if (!String.IsNullOrWhiteSpace(markingForUpdate.Note)) {
-                                        markingForUpdate.Note = markingForUpdateOnDesktop.note;
+                                        markingForUpdate.Note = serverMarking.note;
                                     } else {
-                                        markingForUpdate.CharIndexStart = markingForUpdateOnDesktop.startIndex ?? 0;
-                                        markingForUpdate.CharIndexEnd = markingForUpdateOnDesktop.endIndex ?? 0;
-                                        markingForUpdate.Content = markingForUpdateOnDesktop.content;
-                                        markingForUpdate.SelectionParentOuterHtml = markingForUpdateOnDesktop.selectionParentOuterHtml;
-                                        markingForUpdate.GroupId = markingForUpdateOnDesktop.groupId;
+                                        markingForUpdate.CharIndexStart = serverMarking.startIndex ?? 0;
+                                        markingForUpdate.CharIndexEnd = serverMarking.endIndex ?? 0;
+                                        markingForUpdate.Content = serverMarking.content;
+                                        markingForUpdate.SelectionParentOuterHtml = serverMarking.selectionParentOuterHtml;
+                                        markingForUpdate.GroupId = serverMarking.groupId;
                                     }
-                                    markingForUpdate.Color = markingForUpdateOnDesktop.color;
-                                    markingForUpdate.Timestamp = markingForUpdateOnDesktop.timestamp;
+                                    markingForUpdate.Color = serverMarking.color;
+                                    markingForUpdate.Timestamp = serverMarking.timestamp;
                                 }
 
                                 //if marking was removed on server it isn't synchronized back in serverMarkings - remove markings marked for removal on desktop too
@@ -262,7 +261,7 @@ namespace FenvaRen.DA.Helpers {
                         logMessage = "Synchronization message: sync result null or not success";
                         // A reply with status OK that is not a success is treated the same as a
                         // rejected token.
-                        if (sync?.StatusCode == HttpStatusCode.OK || sync?.StatusCode == HttpStatusCode.Unauthorized) {
+                        if (actionResult?.StatusCode == HttpStatusCode.OK || actionResult?.StatusCode == HttpStatusCode.Unauthorized) {
                             result = SyncStatus.NotAuthenticated;    
                         } else {
                             result = SyncStatus.Error;

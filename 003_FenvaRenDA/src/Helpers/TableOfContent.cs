@@ -54,12 +54,12 @@ namespace FenvaRen.DA.Helpers
         /// Each element is treated as a top-level list, and their trees are concatenated at depth
         /// 0.
         /// </summary>
-        public List<TableOfContentTreeItem> ExtractTocTreeFromList(List<XElement> tocElements, XNamespace epubXNamespace)
+        public List<TableOfContentTreeItem> ExtractTocTreeFromList(List<XElement> tocElements, XNamespace xhtmlNamespace)
         {
             var result = new List<TableOfContentTreeItem>();
             foreach (var tocElement in tocElements)
             {
-                result.AddRange(ExtractTocTree(tocElement, epubXNamespace, 0));
+                result.AddRange(ExtractTocTree(tocElement, xhtmlNamespace, 0));
             }
 
             return result;
@@ -70,23 +70,23 @@ namespace FenvaRen.DA.Helpers
         /// marked hidden is not descended. SingleOrDefault throws when a li has more than one
         /// direct a, and a missing href throws.
         /// </summary>
-        public List<TableOfContentTreeItem> ExtractTocTree(XElement topOLElement, XNamespace epubXNamespace, int depth = 0, TableOfContentTreeItem parent = null)
+        public List<TableOfContentTreeItem> ExtractTocTree(XElement topOLElement, XNamespace xhtmlNamespace, int depth = 0, TableOfContentTreeItem parent = null)
         {
             var result = new List<TableOfContentTreeItem>();
 
             // Direct children only; li elements of nested lists are handled by the recursive call.
-            var listItemElements = topOLElement.Elements().Where(e => e.Name == epubXNamespace + "li"); //items that are to be read
+            var listItemElements = topOLElement.Elements().Where(e => e.Name == xhtmlNamespace + "li"); //items that are to be read
             foreach (var listItemElement in listItemElements)
             {
                 bool isHidden = false;
 
-                var aElement = listItemElement.Elements().SingleOrDefault(e => e.Name == epubXNamespace + "a");
+                var aElement = listItemElement.Elements().SingleOrDefault(e => e.Name == xhtmlNamespace + "a");
 
-                var listItemHasChildren = listItemElement.Element(epubXNamespace + "ol") != null;
+                var listItemHasChildren = listItemElement.Element(xhtmlNamespace + "ol") != null;
 
                 if (listItemHasChildren)
                 {
-                    isHidden = listItemElement.Element(epubXNamespace + "ol").Attribute("hidden") != null;
+                    isHidden = listItemElement.Element(xhtmlNamespace + "ol").Attribute("hidden") != null;
                 }
 
                 if (aElement != null)
@@ -104,7 +104,7 @@ namespace FenvaRen.DA.Helpers
 
                     if (tocTreeItem.HasChildren)
                     {
-                        tocTreeItem.Children = ExtractTocTree(listItemElement.Element(epubXNamespace + "ol"), epubXNamespace, depth + 1, tocTreeItem);
+                        tocTreeItem.Children = ExtractTocTree(listItemElement.Element(xhtmlNamespace + "ol"), xhtmlNamespace, depth + 1, tocTreeItem);
                     }
 
                     result.Add(tocTreeItem);
@@ -147,12 +147,11 @@ namespace FenvaRen.DA.Helpers
 
                 if (string.IsNullOrEmpty(activeBook.TableOfContentListJson))
                 {
-                    tableOfContentListResult = ExtractTableOfContentListJson(activeBook.TableOfContentEpub30File);
+                    tableOfContentListResult = ExtractTableOfContentList(activeBook.TableOfContentEpub30File);
                     // Without reference preservation, Parent links would loop during
                     // serialisation. Reading must use the same settings to restore the shared
                     // instances.
-                    var tableOfContentListJson = JsonConvert.SerializeObject(tableOfContentListResult, new JsonSerializerSettings { PreserveReferencesHandling = PreserveReferencesHandling.Objects });
-                    activeBook.TableOfContentListJson = tableOfContentListJson;
+                    activeBook.TableOfContentListJson = JsonConvert.SerializeObject(tableOfContentListResult, new JsonSerializerSettings { PreserveReferencesHandling = PreserveReferencesHandling.Objects });
                     daDbContext.SaveChanges();
                 }
                 else
@@ -168,7 +167,7 @@ namespace FenvaRen.DA.Helpers
         /// Returns an empty list when the file name is empty, the page is not stored, or no ol is
         /// found.
         /// </summary>
-        private List<TableOfContentTreeItem> ExtractTableOfContentListJson(string bookTableOfContentEpub30File)
+        private List<TableOfContentTreeItem> ExtractTableOfContentList(string bookTableOfContentEpub30File)
         {
             List<TableOfContentTreeItem> tableOfContentListResult = new List<TableOfContentTreeItem>();
             using (var daDbContext = new CALREVIODbContext())
@@ -181,10 +180,10 @@ namespace FenvaRen.DA.Helpers
                         XDocument tocDoc = XDocument.Parse(bookHtmlPage.Content);
                         // The root must declare both xmlns:epub and a default xmlns; a missing
                         // declaration throws NullReferenceException.
-                        var epubXNamespaceEPUB = (XNamespace)tocDoc.Root.Attribute(XNamespace.Xmlns + "epub").Value;
-                        var epubXNamespace = (XNamespace)tocDoc.Root.Attribute("xmlns").Value;
+                        var epubNamespace = (XNamespace)tocDoc.Root.Attribute(XNamespace.Xmlns + "epub").Value;
+                        var xhtmlNamespace = (XNamespace)tocDoc.Root.Attribute("xmlns").Value;
 
-                        var toc = tocDoc.Descendants().FirstOrDefault(e => e.Attribute(epubXNamespaceEPUB + "type") != null && e.Attribute(epubXNamespaceEPUB + "type").Value == "toc");
+                        var toc = tocDoc.Descendants().FirstOrDefault(e => e.Attribute(epubNamespace + "type") != null && e.Attribute(epubNamespace + "type").Value == "toc");
 
                         XElement tocElement;
                         if (toc != null)
@@ -198,16 +197,16 @@ namespace FenvaRen.DA.Helpers
                         // Without an epub:type="toc" element, the first ol anywhere in the
                         // document is used.
                         if (toc != null)
-                            tocElement = toc.Descendants(epubXNamespace + "ol").FirstOrDefault();
+                            tocElement = toc.Descendants(xhtmlNamespace + "ol").FirstOrDefault();
                         else
-                            tocElement = tocDoc.Descendants(epubXNamespace + "ol").FirstOrDefault();
+                            tocElement = tocDoc.Descendants(xhtmlNamespace + "ol").FirstOrDefault();
 
                         if (tocElement != null)
                         {
                             // Every ol that is a sibling of the first one is also read as a
                             // top-level list.
-                            var topOLElements = tocElement.Parent.Elements(epubXNamespace + "ol").ToList();
-                            var tocTree = ExtractTocTreeFromList(topOLElements, epubXNamespace);
+                            var topOLElements = tocElement.Parent.Elements(xhtmlNamespace + "ol").ToList();
+                            var tocTree = ExtractTocTreeFromList(topOLElements, xhtmlNamespace);
                             // The synthetic root at depth -1 gives flattening a single start node
                             // and is left out of the result.
                             var rootItem = new TableOfContentTreeItem { Depth = -1, Children = tocTree, HasChildren = true };

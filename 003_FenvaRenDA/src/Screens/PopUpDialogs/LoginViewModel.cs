@@ -317,7 +317,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                                 }
 
                                 BookHelpers bookHelpers = new BookHelpers();
-                                bookHelpers.GetUserBooks(_daDbContext, accountFromDb.AccountId, content.Result.Books, true, true);
+                                bookHelpers.AddUserBooks(_daDbContext, accountFromDb.AccountId, content.Result.Books, true, true);
                             }
                             else
                             {
