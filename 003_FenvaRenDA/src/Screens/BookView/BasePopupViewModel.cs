@@ -162,19 +162,19 @@ namespace FenvaRen.DA.Screens.BookView
 
         public Core.DAL.Models.EPubPopupSetting GetPopupSettings()
         {
-            using var ADDbContext = new CALREVIODbContext();
+            using var context = new CALREVIODbContext();
             // One settings row per account; null when the user has never saved a popup size.
-            return ADDbContext.EPubPopupSettings.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID).FirstOrDefault();
+            return context.EPubPopupSettings.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID).FirstOrDefault();
         }
 
         public void PostPopupSettings(Core.DAL.Models.EPubPopupSetting popupSettings)
         {
             try
             {
-                using var ADDbContext = new CALREVIODbContext();
+                using var context = new CALREVIODbContext();
                 // Updates the existing row in place so each account keeps a single settings entry;
                 // a first save inserts the given object as is.
-                var dbPopupSettings = ADDbContext.EPubPopupSettings.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID).FirstOrDefault();
+                var dbPopupSettings = context.EPubPopupSettings.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID).FirstOrDefault();
                 if (dbPopupSettings != null)
                 {
                     dbPopupSettings.Height = popupSettings.Height;
@@ -187,9 +187,9 @@ namespace FenvaRen.DA.Screens.BookView
                 }
                 else
                 {
-                    ADDbContext.EPubPopupSettings.Add(popupSettings);
+                    context.EPubPopupSettings.Add(popupSettings);
                 }
-                ADDbContext.SaveChanges();
+                context.SaveChanges();
             }
             catch (Exception)
             {

@@ -58,7 +58,7 @@ namespace FenvaRen.DA.Screens.BookView
 
         #region Members
         private UserSettingsViewModel userSettingsWindow;
-        private int? _currentPageSize;
+        private int? _currentFontSize;
 
         #region HistoryPrevEnabled
         private bool _historyPrevEnabled;
@@ -192,7 +192,7 @@ namespace FenvaRen.DA.Screens.BookView
             // Font size starts from the user's saved setting, taken over again when the settings
             // are applied. Later changes only move this local value up or down by one and send it
             // to the page. Nothing here writes it back to the settings.
-            _currentPageSize = App.CurrentUser.UserSettings.FontSize;
+            _currentFontSize = App.CurrentUser.UserSettings.FontSize;
 
             // The page reads this shared entry to find the screen that owns it. Assigning it again
             // points it at the newest instance rather than throwing on a duplicate key.
@@ -226,12 +226,12 @@ namespace FenvaRen.DA.Screens.BookView
             {
                 // Single throws if the current account has no row for this book, or has more than
                 // one, so the screen can only be built for a book the account holds.
-                AccountBook accbooks = context.AccountBooks.Single(ab => ab.AccountId == App.CurrentUser.UserInfo.ID && ab.BookId == bookId);
+                AccountBook accountBook = context.AccountBooks.Single(ab => ab.AccountId == App.CurrentUser.UserInfo.ID && ab.BookId == bookId);
                 // A renewed book is marked as opened only the first time it is shown after
                 // renewal. Later openings find the flag already set and skip the save.
-                if (accbooks.DateRenewed != null && accbooks.IsOpenedAfterDateRenewed == false)
+                if (accountBook.DateRenewed != null && accountBook.IsOpenedAfterDateRenewed == false)
                 {
-                    accbooks.IsOpenedAfterDateRenewed = true;
+                    accountBook.IsOpenedAfterDateRenewed = true;
                     context.SaveChanges();
                 }
             }
@@ -303,14 +303,14 @@ namespace FenvaRen.DA.Screens.BookView
             // There is no lower or upper bound, so repeated clicks keep moving the size by one. If
             // the saved size is null, the nullable stays null and the script receives an empty
             // argument.
-            _currentPageSize = _currentPageSize - 1;
-            WebBrowser.ExecuteScriptAsync(string.Format("utils.changeFontSize({0})", _currentPageSize));
+            _currentFontSize = _currentFontSize - 1;
+            WebBrowser.ExecuteScriptAsync(string.Format("utils.changeFontSize({0})", _currentFontSize));
         }
 
         public void IncreaseFontSize()
         {
-            _currentPageSize = _currentPageSize + 1;
-            WebBrowser.ExecuteScriptAsync(string.Format("utils.changeFontSize({0})", _currentPageSize));
+            _currentFontSize = _currentFontSize + 1;
+            WebBrowser.ExecuteScriptAsync(string.Format("utils.changeFontSize({0})", _currentFontSize));
         }
 
         public void Bookmark()
@@ -390,7 +390,7 @@ namespace FenvaRen.DA.Screens.BookView
 
         public void ApplyUserSettings()
         {
-            _currentPageSize = App.CurrentUser.UserSettings.FontSize;
+            _currentFontSize = App.CurrentUser.UserSettings.FontSize;
             WebBrowser.ExecuteScriptAsync("ZENRATOR.applyUserSettings()");
             // Open popups get a message so they apply the same settings as the main page.
             _eventAggregator.PublishOnCurrentThread("UpdateUserSettingsInPopup");
@@ -516,9 +516,9 @@ namespace FenvaRen.DA.Screens.BookView
             }
         }
 
-        public void Handle(DockPopupEvent popUp)
+        public void Handle(DockPopupEvent dockPopupEvent)
         {
-            App.activeMainBookModel.DockThePopup(popUp);
+            App.activeMainBookModel.DockThePopup(dockPopupEvent);
         }
 
         public void AdvancedSearch()
@@ -557,7 +557,7 @@ namespace FenvaRen.DA.Screens.BookView
             // the full-screen text, even if full screen is currently on.
             base.Handle(message);
             // The reloaded page comes back at the saved font size, so A+/A- step from it.
-            _currentPageSize = App.CurrentUser.UserSettings.FontSize;
+            _currentFontSize = App.CurrentUser.UserSettings.FontSize;
             FullScreenTooltip = LanguageResources.FullScreen;
         }
     }

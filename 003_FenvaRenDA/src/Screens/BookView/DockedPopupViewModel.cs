@@ -38,7 +38,7 @@ namespace FenvaRen.DA.Screens.BookView
             ToolbarVisibility = Visibility.Hidden;
         }
 
-        public void Handle(bool toolbarVisibility)
+        public void Handle(bool hideToolbar)
         {
             // Every docked popup hears the same bool message, so all but the active tab ignore it.
             if (App.ActiveInstanceId == null || App.ActiveInstanceId != InstanceId)
@@ -47,7 +47,7 @@ namespace FenvaRen.DA.Screens.BookView
             }
 
             // The flag is inverted: true hides the toolbar and false shows it.
-            ToolbarVisibility = toolbarVisibility ? Visibility.Hidden : Visibility.Visible;
+            ToolbarVisibility = hideToolbar ? Visibility.Hidden : Visibility.Visible;
         }
 
         public void Closed()
@@ -62,8 +62,8 @@ namespace FenvaRen.DA.Screens.BookView
         /// </summary>
         public void UnPinIt()
         {
-            var pvm = new PopupViewModel(_eventAggregator, _windowManager, MainWebBrowser, FileName, SearchData);
-            App.activeMainBookModel.Remove(pvm, false);
+            var popupViewModel = new PopupViewModel(_eventAggregator, _windowManager, MainWebBrowser, FileName, SearchData);
+            App.activeMainBookModel.Remove(popupViewModel, false);
         }
 
         public void UnPinItSingleButton()

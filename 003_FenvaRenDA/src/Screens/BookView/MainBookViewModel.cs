@@ -63,13 +63,13 @@ namespace FenvaRen.DA.Screens.BookView
 
         #endregion
 
-        private void DockPopup(DockPopupEvent thisPopUp)
+        private void DockPopup(DockPopupEvent dockPopupEvent)
         {
             // A popup without a title is shown under the generic popup-content name.
-            var dockedPopup = new DockedPopupViewModel(thisPopUp.eventAggregator,
-                    thisPopUp.windowManager, thisPopUp.MainWebBrowser, thisPopUp.FileName, thisPopUp.SearchData)
+            var dockedPopup = new DockedPopupViewModel(dockPopupEvent.eventAggregator,
+                    dockPopupEvent.windowManager, dockPopupEvent.MainWebBrowser, dockPopupEvent.FileName, dockPopupEvent.SearchData)
             {
-                DisplayName = string.IsNullOrEmpty(thisPopUp.PopupTitle) ? LanguageResources.PopupContent : thisPopUp.PopupTitle,
+                DisplayName = string.IsNullOrEmpty(dockPopupEvent.PopupTitle) ? LanguageResources.PopupContent : dockPopupEvent.PopupTitle,
                 ShowClose = Visibility.Visible
             };
             // The tab is added before it is selected: the view's tab control keeps only a
@@ -79,9 +79,9 @@ namespace FenvaRen.DA.Screens.BookView
             NotifyOfPropertyChange(() => CanRemove);
         }
 
-        internal void DockThePopup(DockPopupEvent thisPopUp)
+        internal void DockThePopup(DockPopupEvent dockPopupEvent)
         {
-            DockPopup(thisPopUp);
+            DockPopup(dockPopupEvent);
         }
         
         /// <summary>
@@ -91,7 +91,7 @@ namespace FenvaRen.DA.Screens.BookView
         /// </summary>
         internal async Task Remove(PopupViewModel popupViewModel, bool isClose = true)
         {
-            if ((string)SelectedItem.DisplayName != LanguageResources.BookContent)
+            if (SelectedItem.DisplayName != LanguageResources.BookContent)
             {
                 Items.Remove(SelectedItem);
                 SelectedItem = Items.FirstOrDefault();

@@ -147,11 +147,11 @@ namespace FenvaRen.DA.Screens.BookView
             }
 
             string functionName;
-            // Type 4 uses the plain note module and the annotate-with-highlight type uses its own.
+            // The note type uses the plain note module and the annotate-with-highlight type uses its own.
             // Any other type throws after the row is already saved.
             switch (Note.type)
             {
-                case 4:
+                case (int)DataClasses.UserActivityType.Note:
                     functionName = "noteModule";
                     break;
                 case (int)MarkingType.AnnotateWithHighlight:
@@ -237,8 +237,7 @@ namespace FenvaRen.DA.Screens.BookView
             {
                 // Only this user's highlights in the active book are loaded. The match on the
                 // noteId attribute runs in memory and ignores case.
-                var marking = dbContext.Markings
-                    .Select(i => i)
+                var highlights = dbContext.Markings
                     .Where(i => i.AccountId == App.CurrentUser.UserInfo.ID && i.BookId == App.ActiveBookId)
                     .Where(i => i.Type == (int)MarkingType.Highlight)
                     .ToList()
@@ -246,7 +245,7 @@ namespace FenvaRen.DA.Screens.BookView
                         i => i.SelectionOuterHtml.ToLower()
                             .Contains($"data-noteId=\"{noteId}\"".ToLower()));
 
-                foreach (var highlight in marking)
+                foreach (var highlight in highlights)
                 {
                     highlight.SyncIsRemoved = true;
                     highlight.Timestamp = DateTime.UtcNow;
@@ -255,10 +254,10 @@ namespace FenvaRen.DA.Screens.BookView
                     var doc = new HtmlDocument();
 
                     doc.LoadHtml(highlight.SelectionOuterHtml);
-                    var dd = doc.DocumentNode;
-                    if (dd.Descendants("span").Count() > 0)
+                    var documentNode = doc.DocumentNode;
+                    if (documentNode.Descendants("span").Count() > 0)
                     {
-                        var spanTags = dd.Descendants("span");
+                        var spanTags = documentNode.Descendants("span");
 
                         foreach (var tag in spanTags.ToList())
                         {
@@ -276,8 +275,7 @@ namespace FenvaRen.DA.Screens.BookView
                                     highlight.SelectionOuterHtml = highlight.SelectionOuterHtml.Replace(tag.OuterHtml, tag.InnerHtml);
                                     highlight.SelectionInnerHtml = highlight.SelectionInnerHtml.Replace(tag.OuterHtml, tag.InnerHtml);
                                     highlight.TextLength = highlight.SelectionInnerHtml.Length;
-                                    var newHighlight = highlight;
-                                    newHighlight.SyncIsRemoved = false;
+                                    highlight.SyncIsRemoved = false;
                                     dbContext.SaveChanges();
                                     break;
                                 }

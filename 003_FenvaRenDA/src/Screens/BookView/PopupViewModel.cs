@@ -49,9 +49,9 @@ namespace FenvaRen.DA.Screens.BookView
         /// <summary>
         /// The flag is inverted: true hides the toolbar, false shows it.
         /// </summary>
-        public void Handle(bool toolbarVisibility)
+        public void Handle(bool hideToolbar)
         {
-            ToolbarVisibility = toolbarVisibility ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
+            ToolbarVisibility = hideToolbar ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
         }
 
         public void Closed()
@@ -125,8 +125,8 @@ namespace FenvaRen.DA.Screens.BookView
             {
                 popupSetting.Height = Convert.ToInt32(Window.ActualHeight);
                 popupSetting.Width = Convert.ToInt32(Window.ActualWidth);
-                popupSetting.Top = Convert.ToInt32(0);
-                popupSetting.Left = Convert.ToInt32(0);
+                popupSetting.Top = 0;
+                popupSetting.Left = 0;
             }
             PostPopupSettings(popupSetting);
         }

@@ -21,14 +21,13 @@ namespace FenvaRen.DA.Screens.BookView.ImagePopup
         {
             try
             {
-                var dc = this.DataContext;
-                var test = this.DataContext as ImageViewModel;
+                var viewModel = this.DataContext as ImageViewModel;
 
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
                 // A null or relative ImageUrl makes the Uri constructor throw, and the catch
                 // swallows that too.
-                image.UriSource = new Uri(test.ImageUrl);
+                image.UriSource = new Uri(viewModel.ImageUrl);
                 image.EndInit();
 
                 (sender as Image).Source = image;
