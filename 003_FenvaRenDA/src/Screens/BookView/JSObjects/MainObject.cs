@@ -24,23 +24,23 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
         public BookDetailsModel Details()
         {
            var res = new BookDetailsModel();
-            bool useId3v30Navigation = false;
+            bool useEpub30Navigation = false;
 
             using (var dbContext = new CALREVIODbContext())
             {
                 // Assumes the active book exists; a missing row leaves book null and the next
                 // lines throw.
                 var book = dbContext.Books.FirstOrDefault(i => i.BookId == App.ActiveBookId);
-                res.PageView = 1;
+                res.PageView = (int)PageView.Wide;
                 res.Title = book.Title;
                 if (!string.IsNullOrEmpty(book.TableOfContentEpub30File))
                 {
                     // SingleOrDefault throws if more than one page of this book has the navigation
                     // file name.
                     BookHtmlPage navPage = dbContext.BookHtmlPages.SingleOrDefault(i => i.BookId == App.ActiveBookId && i.FileName == book.TableOfContentEpub30File);
-                    useId3v30Navigation = (navPage != null);
+                    useEpub30Navigation = (navPage != null);
 
-                    if (useId3v30Navigation)
+                    if (useEpub30Navigation)
                     {
                         var doc = XDocument.Parse(navPage.Content);
                         // The root must declare an xmlns:epub prefix, otherwise Attribute returns
@@ -105,9 +105,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                     res.Toc = book.TableOfContentHTML;
                 }
 
-                var orderedChapters = new List<string>();
-                var nonLinearLinks = new List<string>();
-                GetSpineElements(book, out orderedChapters, out nonLinearLinks);
+                GetSpineElements(book, out var orderedChapters, out var nonLinearLinks);
                 res.OrderedChapters = JsonConvert.SerializeObject(orderedChapters);
                 res.NonLinearLinks = JsonConvert.SerializeObject(nonLinearLinks);
                 // Linear reading order; for example chapters a, b, c with b marked linear="no"
@@ -115,26 +113,24 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 res.OrderedChaptersAll = JsonConvert.SerializeObject(orderedChapters.Except(nonLinearLinks));
 
                 // Position data stays unset when this account has no history for the book.
-                var et = dbContext.EPubActivityHistories.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID && x.BookId == App.ActiveBookId);
-                if (et.Any())
+                var activityHistories = dbContext.EPubActivityHistories.Where(x => x.AccountId == App.CurrentUser.UserInfo.ID && x.BookId == App.ActiveBookId);
+                if (activityHistories.Any())
                 {
                     // Only the newest entry by timestamp is kept as the last reading position.
-                    et = et.OrderByDescending(x => x.Timestamp).Take(1);
-                    var data = Mapper.Map<EPubActivityHistory, position>(et.First());
+                    activityHistories = activityHistories.OrderByDescending(x => x.Timestamp).Take(1);
+                    var data = Mapper.Map<EPubActivityHistory, position>(activityHistories.First());
                     res.PositionData = JsonConvert.SerializeObject(data);
                 }
             }
             res.BookId = App.ActiveBookId;
-            res.UseEPUBNavigationDocument = useId3v30Navigation;
+            res.UseEPUBNavigationDocument = useEpub30Navigation;
             return res;
         }
 
         public string ApplyUserSettings()
         {
-            bool state = true;
             // Serialized as {settings, state}, and state is always true.
-            var data = new { settings = App.CurrentUser.UserSettings, state };
-            return JsonConvert.SerializeObject(data);
+            return JsonConvert.SerializeObject(new { settings = App.CurrentUser.UserSettings, state = true });
         }      
 
         public void SaveSidebarDimensions(string userData)

@@ -6,6 +6,7 @@ using FenvaRen.Core.MainCommon.API.Objects;
 using Newtonsoft.Json;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
+using FenvaRen.DA.DataClasses;
 using System.Xml.Linq;
 using System.Data.Entity;
 using System.Web;
@@ -31,7 +32,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                     {
                         //User can't make two highlights or two underlines in the same text
                         var dbMarkings = db.Markings.Where(x => x.AccountId == userId && x.BookId == App.ActiveBookId 
-                        && x.ChapterId == firstMarking.chapterId && (x.Type == 2 || x.Type == 3)).ToList();
+                        && x.ChapterId == firstMarking.chapterId && (x.Type == (int)UserActivityType.Underline || x.Type == (int)UserActivityType.Highlight)).ToList();
                         foreach (var existingMarking in dbMarkings)
                         {
                             // An existing marking survives only when exactly one incoming marking
@@ -116,7 +117,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             {
                 //Each user has own highlights and underlines
                 db.Markings.Where(i => i.ChapterId == chapterId && i.AccountId == App.CurrentUser.UserInfo.ID && i.BookId == App.ActiveBookId
-                && (i.Type == 2 || i.Type == 3)).ToList().ForEach(x =>
+                && (i.Type == (int)UserActivityType.Underline || i.Type == (int)UserActivityType.Highlight)).ToList().ForEach(x =>
                 {
                     x.SyncIsRemoved = true;
                     x.Timestamp = DateTime.UtcNow;
@@ -166,7 +167,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 using var db = new CALREVIODbContext();
                 // Bookmarks are ordered by chapter text first, then by character start within a
                 // chapter.
-                var models = db.Markings.Where(x => x.BookId == bookId && x.Type == 1 && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).OrderBy(x => x.ChapterId).ThenBy(x => x.CharIndexStart).ToList();
+                var models = db.Markings.Where(x => x.BookId == bookId && x.Type == (int)UserActivityType.Bookmark && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).OrderBy(x => x.ChapterId).ThenBy(x => x.CharIndexStart).ToList();
                 var positionModels = models.Select(x => autoMapper.Map<Marking, position>(x)).ToList();
                 var template = new ASP._RazorTemplates_Bookmarks_cshtml { Model = positionModels };
                 return JsonConvert.SerializeObject(new { markup = template.TransformText(), success = true });
@@ -224,7 +225,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 GetSpineElements(App.ActiveBookId);
                 using var db = new CALREVIODbContext();
                 //Each user has own highlights and underlines
-                List<Marking> models = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.Type == 3 && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).ToList();
+                List<Marking> models = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.Type == (int)UserActivityType.Highlight && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).ToList();
                 // An ungrouped marking is keyed by its own MarkingId, so it forms a group of one
                 // and is dropped by the Count filter. Only real multi-part groups get merged.
                 var groups = models.GroupBy(i =>
@@ -289,7 +290,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             var model = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.AccountId == App.CurrentUser.UserInfo.ID && x.ChapterId == chapterId && !x.SyncIsRemoved).ToList();
             // Only these marking types are sent to the page. Rows of any other type in the chapter
             // are filtered out after loading.
-            var markingTypes = new List<int> { 1, 2, 3, 4, 10 };
+            var markingTypes = new List<int> { (int)UserActivityType.Bookmark, (int)UserActivityType.Underline, (int)UserActivityType.Highlight, (int)UserActivityType.Note, (int)UserActivityType.AnnotateWithHighlight };
             return JsonConvert.SerializeObject(new
             {
                 markupsJSON = model.Where(x => markingTypes.Contains(x.Type)).ToList().Select(x => autoMapper.Map<Marking, position>(x)).ToList(),
@@ -305,7 +306,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 using var db = new CALREVIODbContext();
                 // The ToList runs before the sort, so the ordering is done in memory with string
                 // order on ChapterId.
-                var models = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.Type == 4 && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).ToList().OrderBy(x => x.ChapterId).ThenBy(x => x.CharIndexStart);
+                var models = db.Markings.Where(x => x.BookId == App.ActiveBookId && x.Type == (int)UserActivityType.Note && x.AccountId == App.CurrentUser.UserInfo.ID && !x.SyncIsRemoved).ToList().OrderBy(x => x.ChapterId).ThenBy(x => x.CharIndexStart);
                 var positionModels = models.Select(autoMapper.Map<Marking, position>).ToList();
                 var template = new ASP._RazorTemplates_Notes_cshtml { Model = positionModels };
                 return JsonConvert.SerializeObject(new { markup = template.TransformText(), success = true, positionModels });
@@ -323,20 +324,20 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             // Single throws unless exactly one book row has this id.
             Book book = db.Books.Where<Book>(i => i.BookId == bookId).Single();
             XDocument OPFManifest = XDocument.Parse(book.ManifestElementContent);
-            XDocument title = XDocument.Parse(book.SpineContent);
+            XDocument spine = XDocument.Parse(book.SpineContent);
             // The namespace is taken from the root's xmlns attribute, so spine and manifest
             // lookups work whether or not the stored XML declares a default namespace.
-            XNamespace ns = title.Elements().First().Attribute("xmlns") != null ?
-           title.Elements().First().Attribute("xmlns").Value : XNamespace.None;
-            foreach (var spineElement in title.Elements(ns + "spine").Elements())
+            XNamespace ns = spine.Elements().First().Attribute("xmlns") != null ?
+           spine.Elements().First().Attribute("xmlns").Value : XNamespace.None;
+            foreach (var spineElement in spine.Elements(ns + "spine").Elements())
             {
                 // The spine idref is matched against the manifest id. An idref with no manifest
                 // entry is skipped, and hrefs are URL-decoded so escaped file names compare as
                 // plain paths.
-                XElement firstOrDefault = OPFManifest.Elements(ns + "manifest").Elements().FirstOrDefault(e => e.Attribute("id").Value == spineElement.Attribute("idref").Value);
-                if (firstOrDefault != null)
+                XElement manifestItem = OPFManifest.Elements(ns + "manifest").Elements().FirstOrDefault(e => e.Attribute("id").Value == spineElement.Attribute("idref").Value);
+                if (manifestItem != null)
                 {
-                    string value = HttpUtility.UrlDecode(firstOrDefault.Attribute("href").Value);
+                    string value = HttpUtility.UrlDecode(manifestItem.Attribute("href").Value);
                     result.Add(value);
                 }
 
@@ -346,17 +347,17 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
 
         public void MarkNotesAndBookmarkForDeletion(string chapterId, string list)
         {
-            var markingsToRemove = JsonConvert.DeserializeObject<List<Guid>>(list);
+            var syncGuidsToKeep = JsonConvert.DeserializeObject<List<Guid>>(list);
             using (var db = new CALREVIODbContext())
             {
                 foreach (var item in db.Markings.Where(i => i.AccountId == App.CurrentUser.UserInfo.ID && i.BookId == App.ActiveBookId && i.ChapterId == chapterId
-                 && (i.Type == 1 || i.Type == 4 || i.Type == 10)).ToList())
+                 && (i.Type == (int)UserActivityType.Bookmark || i.Type == (int)UserActivityType.Note || i.Type == (int)UserActivityType.AnnotateWithHighlight)).ToList())
                 {
-                    // Every bookmark, note or type-10 marking in this chapter whose SyncGuid is
+                    // Every bookmark, note or annotate-with-highlight marking in this chapter whose SyncGuid is
                     // absent from the list gets flagged and soft-deleted. Markings whose Guid is
                     // in the list are set back to not removed.
-                    item.IsMarkedForDeletion = !markingsToRemove.Contains(item.SyncGuid);
-                    item.SyncIsRemoved = !markingsToRemove.Contains(item.SyncGuid);
+                    item.IsMarkedForDeletion = !syncGuidsToKeep.Contains(item.SyncGuid);
+                    item.SyncIsRemoved = !syncGuidsToKeep.Contains(item.SyncGuid);
                     item.Timestamp = DateTime.UtcNow;
                 }
                 db.SaveChanges();

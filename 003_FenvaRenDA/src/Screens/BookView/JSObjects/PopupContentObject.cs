@@ -94,7 +94,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
 
             // Image paths are rewritten on the raw string before parsing, so the document below
             // already holds absolute src values.
-            htmlContent = this.ReplaceHrefAttributes2(htmlContent, App.ActiveBookId, book.ContentOpfPath, bookHtmlPage.RelativePathFromOpfFile);
+            htmlContent = this.ReplaceSrcAttributes(htmlContent, App.ActiveBookId, book.ContentOpfPath, bookHtmlPage.RelativePathFromOpfFile);
 
             // this allows to have <option></option> empty tag otherwise it breaks FeedBackEngine !!!
             HtmlAgilityPack.HtmlNode.ElementsFlags.Remove("option");
@@ -205,7 +205,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                 //if src is specified in video tag use it
                 if(videoNode.Attributes.Contains("src") && App.AudioVideoFileExtensionsToConvert.Any(fileExt => videoNode.GetAttributeValue("src", "").EndsWith(fileExt)))
                 {
-                    SetNoteSrcValue(videoNode, pathFromBookIdToFile);
+                    SetOggSrcValue(videoNode, pathFromBookIdToFile);
                 }
                 else if(videoNode.Descendants().Any(n => n.Name == "source"))//if src is not specified in video tag use source item
                 {
@@ -214,7 +214,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
                     {
                         if(sourceNode.Attributes.Contains("src") && App.AudioVideoFileExtensionsToConvert.Any(fileExt => sourceNode.GetAttributeValue("src", "").EndsWith(fileExt)))
                         {
-                            SetNoteSrcValue(sourceNode, pathFromBookIdToFile);
+                            SetOggSrcValue(sourceNode, pathFromBookIdToFile);
                         }
                     }
                 }
@@ -224,7 +224,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
         /// <summary>
         /// Rewrites the src to an absolute path with the extension swapped for ".ogg".
         /// </summary>
-        private void SetNoteSrcValue(HtmlNode videoNode, string pathFromBookIdToFile)
+        private void SetOggSrcValue(HtmlNode videoNode, string pathFromBookIdToFile)
         {
             var srcAttribute = videoNode.Attributes.FirstOrDefault(i => i.Name == "src");
             var fileExtension = Path.GetExtension(srcAttribute.Value);
@@ -238,13 +238,12 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
         {
             // Links with no href are skipped instead of failing.
             IEnumerable<string> cssDownloadPath = styleNodes.Where(i => i.Attributes["href"] != null).Select(i => i.Attributes["href"].Value).ToList();
-            return GetCssContent2(cssDownloadPath, folderPathToFile, App.ActiveBookId);
+            return GetCssContent(cssDownloadPath, folderPathToFile, App.ActiveBookId);
         }
 
-        private string ReplaceHrefAttributes2(string html, int bookId, string contentOpfPath, string relativePathFromOpfFile)
+        private string ReplaceSrcAttributes(string html, int bookId, string contentOpfPath, string relativePathFromOpfFile)
         {
-            html = EmbedImages(html, bookId, contentOpfPath, relativePathFromOpfFile);
-            return html;
+            return EmbedImages(html, bookId, contentOpfPath, relativePathFromOpfFile);
         }
 
         private string EmbedImages(string html, int bookId, string contentOpfPath, string relativePathFromOpfFile)
@@ -274,7 +273,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects
             return html;
         }
 
-        private string GetCssContent2(IEnumerable<string> styleNodesHref, string folderPathToFile, int bookId)
+        private string GetCssContent(IEnumerable<string> styleNodesHref, string folderPathToFile, int bookId)
         {
             var content = "";
 

@@ -7,6 +7,7 @@ using System.Web;
 using System.Xml.Linq;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
+using FenvaRen.DA.DataClasses;
 using FenvaRen.DA.Helpers;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
@@ -22,7 +23,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
             chapterIdParam = chapterIdParam ?? "";
             var chapterIdParamAll = chapterIdParam;
             var searchInWholeBool = string.IsNullOrEmpty(chapterIdParam);
-            var searchHasTextToSkip1 = false;
+            var searchHasTextToSkip = false;
             var toSkipFragment = "";
             var toContinueFragment = "";
 
@@ -48,9 +49,9 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                     {
                         TableOfContentTreeItem nextTocItem = null;
 
-                        for (var index1 = tocItemIndex + 1; index1 < App.ActiveBookTOCList.Count; index1++)
+                        for (var index = tocItemIndex + 1; index < App.ActiveBookTOCList.Count; index++)
                         {
-                            var innerTocItem = App.ActiveBookTOCList.ElementAt(index1);
+                            var innerTocItem = App.ActiveBookTOCList.ElementAt(index);
 
                             if (innerTocItem.Depth == tocItem.Depth)
                             {
@@ -65,7 +66,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                         // skip text itself, and no continue fragment is set.
                         if (countOfTocItemsWithDepthZero == App.ActiveBookTOCList.Count)
                         {
-                            searchHasTextToSkip1 = true;
+                            searchHasTextToSkip = true;
                         }
                         else if (nextTocItem != null &&
                                  nextTocItem.Depth == tocItem.Depth &&
@@ -86,7 +87,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                             // closing anchor, so the page script handles the skipping instead.
                             if (countOfNextsWithSameDepthAsCurrent == 1)
                             {
-                                searchHasTextToSkip1 = true;
+                                searchHasTextToSkip = true;
                             }
                         }
                     }
@@ -116,9 +117,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
             var searchResultsFromTitle = new List<SearchResultDto>();
             var searchResultsFromText = new List<SearchResultDto>();
             var searchResultsFromNotes = new List<SearchResultDto>();
-            List<TableOfContentTreeItem> filteredBookTocData = new List<TableOfContentTreeItem>();
-
-            filteredBookTocData = new List<TableOfContentTreeItem>(App.ActiveBookTOCList);
+            List<TableOfContentTreeItem> bookTocItems = new List<TableOfContentTreeItem>(App.ActiveBookTOCList);
             
             var chapterFragmentIndexesCache = new Dictionary<string, List<ChapterFragmentIndex_TreeItem_Pair>>();
             var cachedPagesMain = new List<BookHtmlPage>();
@@ -131,9 +130,8 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                 List<string> orderedChapters;
                 List<string> nonLinearLinks;
                 GetSpineElements(book, out orderedChapters, out nonLinearLinks);
-                // Despite the name, this holds the linear spine entries only; non-linear ones are
-                // removed.
-                List<string> orderedChapters_and_nonLinearLinks = orderedChapters.Except(nonLinearLinks).ToList();
+                // The linear spine entries only; non-linear ones are removed.
+                List<string> linearChapters = orderedChapters.Except(nonLinearLinks).ToList();
 
                 //Links elements
                 var linksInChapters = GetLinksInChapters(db, bookId, treeItemDescendantsBase, toSkipFragmentFinal, toContinueFragmentFinal);
@@ -188,12 +186,12 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                             allNodesWithText = AllNodesWithtext(page.Content, searchText, toSkipFragmentFinal, toContinueFragmentFinal);
                         }
                         
-                        var treeItems1 = filteredBookTocData.Where(c => c.HrefValue.StartsWith(page.FileName));
+                        var pageTocItems = bookTocItems.Where(c => c.HrefValue.StartsWith(page.FileName));
 
                         var chapterTitleText = "";
-                        if (treeItems1.Count() > 0)
+                        if (pageTocItems.Count() > 0)
                         {
-                            chapterTitleText = treeItems1.FirstOrDefault().Title;
+                            chapterTitleText = pageTocItems.FirstOrDefault().Title;
                         }
                         else
                         {
@@ -202,7 +200,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
 
                         // Anchor positions are cached per file so note results can reuse them
                         // without parsing the page again.
-                        var chapterFragmentIndexes = GetChapterFragmentIndexes(page.Content, treeItems1);
+                        var chapterFragmentIndexes = GetChapterFragmentIndexes(page.Content, pageTocItems);
                         if (!chapterFragmentIndexesCache.ContainsKey(page.FileName))
                         {
                             chapterFragmentIndexesCache.Add(page.FileName, chapterFragmentIndexes);
@@ -210,7 +208,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
 
                         // Hits in linear spine files go to Results1Title and carry heading
                         // fragments; others go to Results2.
-                        var isNonLinearOrLinksChapter = orderedChapters_and_nonLinearLinks.Contains(page.FileName);
+                        var isLinearChapter = linearChapters.Contains(page.FileName);
 
                         var offset = 0;
                         foreach (var textToSearch in allNodesWithText)
@@ -280,10 +278,10 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                                     DisplayText = surrandingTextWithSpan,
                                     ChapterName = WebUtility.HtmlDecode(cName),
                                     Headers1And2Fragments =
-                                        !isNonLinearOrLinksChapter ? new List<string>() : new List<string>() { fragment1, fragment2 },
+                                        !isLinearChapter ? new List<string>() : new List<string>() { fragment1, fragment2 },
                                     FileName = page.FileName
                                 };
-                                if (isNonLinearOrLinksChapter)
+                                if (isLinearChapter)
                                 {
                                     searchResultsFromTitle.Add(searchResultDto); //adding to front of list
                                 }
@@ -301,11 +299,11 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
 
                 if (includeNotes)
                 {
-                    // Type 4 denotes notes. Only the current user's notes count, and only those
+                    // Only the current user's notes count, and only those
                     // not removed or marked for deletion.
                     var unfilteredMarkings = db.Markings.Where(c =>
                         c.BookId == bookId &&
-                        c.Type == 4 && //Notes
+                        c.Type == (int)UserActivityType.Note &&
                         c.AccountId == App.CurrentUser.UserInfo.ID &&
                         c.SyncIsRemoved == false &&
                         c.IsMarkedForDeletion == false && c.Note.ToLower().Contains(searchText.ToLower()));
@@ -322,7 +320,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                             var chapterNameNote = "";
 
                             //chapter name title append first
-                            if (orderedChapters_and_nonLinearLinks.Contains(note.ChapterId))
+                            if (linearChapters.Contains(note.ChapterId))
                             {
                                 chapterNameNote = note.Chapter;
                             }
@@ -346,25 +344,25 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
 
                                 if (page != null)
                                 {
-                                    var treeItemsNotes = filteredBookTocData.Where(c => c.HrefValue.StartsWith(page.FileName));
+                                    var treeItemsNotes = bookTocItems.Where(c => c.HrefValue.StartsWith(page.FileName));
                                     chapterFragmentIndexes1 = GetChapterFragmentIndexes(page.Content, treeItemsNotes);
                                 }
                             }
 
-                            // page1 is dereferenced below without a null check, so every note
+                            // notePage is dereferenced below without a null check, so every note
                             // chapter must exist as a page. Any exception here escapes, since the
                             // note loop has no try/catch.
-                            var page1 = GetBookHtmlPage(db, cachedPagesMain, bookId, note.ChapterId);
+                            var notePage = GetBookHtmlPage(db, cachedPagesMain, bookId, note.ChapterId);
 
                             // The note's stored start index is a fallback. When the selection HTML
                             // is found in the page, its actual position is used, retried without
                             // data-mce-href attributes because they may not appear in the page.
                             var indexOf_TextNode_InContent = note.CharIndexStart;
-                            var noteContentIndex = page1.Content.IndexOf(note.SelectionInnerHtml);
+                            var noteContentIndex = notePage.Content.IndexOf(note.SelectionInnerHtml);
                             if (noteContentIndex == -1 && note.SelectionInnerHtml.IndexOf("data-mce-href") != -1)
                             {
                                 var noteContent2 = RemoveDataMceHrefAttributes(note.SelectionInnerHtml);
-                                noteContentIndex = page1.Content.IndexOf(noteContent2);
+                                noteContentIndex = notePage.Content.IndexOf(noteContent2);
                             }
                             if (noteContentIndex != -1)
                             {
@@ -391,20 +389,20 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                             }
                         }
 
-                        List<string> orderedChapters_and_nonLinearLinks1 = orderedChapters.Except(nonLinearLinks).ToList();
-                        orderedChapters_and_nonLinearLinks1.AddRange(nonLinearLinks);
+                        List<string> linearThenNonLinearChapters = orderedChapters.Except(nonLinearLinks).ToList();
+                        linearThenNonLinearChapters.AddRange(nonLinearLinks);
 
                         // The join drops notes whose file is not in the spine. It then orders them
                         // by spine position, with linear entries before non-linear ones, and by
                         // chapter name within each file.
                         searchResultsFromNotes = searchResultsFromNotes
                         .Join(//smalldataset "InnerJoin" bigdataset
-                            orderedChapters_and_nonLinearLinks1,
+                            linearThenNonLinearChapters,
                             note => note.FileName,
                             chapterId => chapterId,
                             (note, chapterId) => new { Note = note, Chapter = chapterId }
                         )
-                            .OrderBy(x => orderedChapters_and_nonLinearLinks1.IndexOf(x.Chapter))
+                            .OrderBy(x => linearThenNonLinearChapters.IndexOf(x.Chapter))
                             .ThenBy(x => x.Note.ChapterName)
                             .Select(x => x.Note)
                             .ToList();
@@ -412,7 +410,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                 }
             }
 
-            // searchInWholeBool in the output actually carries searchHasTextToSkip1. It tells the
+            // searchInWholeBool in the output actually carries searchHasTextToSkip. It tells the
             // page script to skip text client-side.
             return JsonConvert.SerializeObject(new
             {
@@ -423,7 +421,7 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
                     (chapterItemTocItem != null && chapterItemTocItem.HrefValue == chapterIdParamAll) ? "" : toSkipFragment.Replace("#", ""),
                 toContinueFragment = treeItemDescendantsBase.Count > 1 ? "" : toContinueFragment.Replace("#", ""),
                 //we do not want to call js function if chapterIdParam is one chapter ONLY ("")
-                searchInWholeBool = searchHasTextToSkip1
+                searchInWholeBool = searchHasTextToSkip
             });
         }
 
@@ -490,18 +488,18 @@ namespace FenvaRen.DA.Screens.BookView.JSObjects.JSObjectsHelpers
 
             if (titles.Any())
             {
-                var ti1 = App.ActiveBookTOCList.FirstOrDefault(i => i.Title == titles[0].Trim());
-                if (ti1 != null && ti1.HrefValue.IndexOf("#") != -1)
+                var firstTocItem = App.ActiveBookTOCList.FirstOrDefault(i => i.Title == titles[0].Trim());
+                if (firstTocItem != null && firstTocItem.HrefValue.IndexOf("#") != -1)
                 {
-                    fragment1 = ti1.HrefValue.Substring(ti1.HrefValue.IndexOf("#") + 1);
+                    fragment1 = firstTocItem.HrefValue.Substring(firstTocItem.HrefValue.IndexOf("#") + 1);
                 }
 
                 if (titles.Count() > 1)
                 {
-                    var ti2 = App.ActiveBookTOCList.FirstOrDefault(i => i.Title == titles[1].Trim());
-                    if (ti2 != null && ti2.HrefValue.IndexOf("#") != -1)
+                    var secondTocItem = App.ActiveBookTOCList.FirstOrDefault(i => i.Title == titles[1].Trim());
+                    if (secondTocItem != null && secondTocItem.HrefValue.IndexOf("#") != -1)
                     {
-                        fragment2 = ti2.HrefValue.Substring(ti2.HrefValue.IndexOf("#") + 1);
+                        fragment2 = secondTocItem.HrefValue.Substring(secondTocItem.HrefValue.IndexOf("#") + 1);
                     }
                 }
             }
