@@ -9,6 +9,7 @@ using FenvaRen.Core.MainCommon.API;
 using FenvaRen.Core.MainCommon.API.Objects;
 using FenvaRen.Core.MainCommon.Models;
 using FenvaRen.DA.BaseClasses;
+using FenvaRen.DA.Common;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.Events;
@@ -35,7 +36,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
     {
       if (close && _eventAggregator != null)
       {
-        _eventAggregator.Unsubscribe((object) this);
+        _eventAggregator.Unsubscribe(this);
       }
       
       base.OnDeactivate(close);
@@ -460,14 +461,14 @@ namespace FenvaRen.DA.Screens.AvailableBooks
             .ToList();
           List<int> accountBookIds = accountBooks.Select(ab => ab.BookId).ToList();
 
-          Dictionary<int, int> parentBooksUpdated = null;
+          Dictionary<int, int> parentIdByBookId = null;
 
           // Books without a server book id have no uploaded file. They get action 1, which
           // GoToBook treats as "not uploaded on server".
           foreach (var book in result.Result.Books.Where(b => !b.bookId.HasValue))
           {
             book.Action = LanguageResources.BookNotUploaded;
-            book.ActionId = 1;
+            book.ActionId = (int)BookAction.BookNotUploaded;
           }
 
           // Action ids used by GoToBook: 2 download, 3 download newer version, 4 download in
@@ -486,7 +487,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
                 if (accountBook.IsDownloaded)
                 {
                   book.Action = LanguageResources.ClickToOpen;
-                  book.ActionId = 7;
+                  book.ActionId = (int)BookAction.ClickToOpen;
                 }
                 else
                 {
@@ -499,14 +500,14 @@ namespace FenvaRen.DA.Screens.AvailableBooks
                     // The parent map is built lazily, at most once per load and only if some
                     // owned, not-downloaded book has a parent. It is restricted to books in the
                     // account, so the walk never leaves the user's own books.
-                    if (parentBooksUpdated == null)
+                    if (parentIdByBookId == null)
                     {
-                      parentBooksUpdated = context.Books
+                      parentIdByBookId = context.Books
                         .Where(b => accountBookIds.Contains(b.BookId))
                         .ToDictionary(k => k.BookId, v => v.Parent);
                     }
 
-                    bool parentUpdated = false;
+                    bool ancestorIsDownloaded = false;
 
                     // Walks up the parent chain through books this account owns. If any ancestor
                     // is downloaded, this book is a newer version of a local copy. The walk stops
@@ -523,54 +524,53 @@ namespace FenvaRen.DA.Screens.AvailableBooks
 
                       if (accBook.IsDownloaded)
                       {
-                        parentUpdated = true;
+                        ancestorIsDownloaded = true;
                         break;
                       }
 
-                      var nextParentId = parentBooksUpdated
+                      parentId = parentIdByBookId
                         .Where(kvp => kvp.Key == parentId).Select(kvp => kvp.Value).SingleOrDefault();
-                      parentId = nextParentId;
                     }
 
-                    if (parentUpdated)
+                    if (ancestorIsDownloaded)
                     {
                       book.Action = LanguageResources.DownloadNewVersion;
-                      book.ActionId = 3;
+                      book.ActionId = (int)BookAction.DownloadNewVersion;
                     }
                     else
                     {
                       book.Action = LanguageResources.DownloadBook;
-                      book.ActionId = 2;
+                      book.ActionId = (int)BookAction.DownloadBook;
                     }
                   }
                   else
                   {
                     book.Action = LanguageResources.DownloadBook;
-                    book.ActionId = 2;
+                    book.ActionId = (int)BookAction.DownloadBook;
                   }
                 }
               }
               else
               {
                 book.Action = LanguageResources.DownloadBook;
-                book.ActionId = 2;
+                book.ActionId = (int)BookAction.DownloadBook;
               }
             }
             else if (book.locked)
             {
               book.Action = LanguageResources.RedeemCode;
-              book.ActionId = 6;
+              book.ActionId = (int)BookAction.RedeemCode;
             }
             else
             {
               book.Action = LanguageResources.FreeBook;
-              book.ActionId = 5;
+              book.ActionId = (int)BookAction.FreeBook;
             }
 
             if (App.BooksDownloadInProgressByAccount.ContainsValueForKey(CurrentUserId, book.bookId.Value))
             {
               book.Action = LanguageResources.DownloadInProgress;
-              book.ActionId = 4;
+              book.ActionId = (int)BookAction.DownloadInProgress;
             }
           }
         }
@@ -613,7 +613,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       SelectedBook = new BookParameter(sender.bookId == null ? 0 : (int)sender.bookId, sender.id, sender.title, true);
 
       // Opening a downloaded book needs no connection, so it is checked before the online test.
-      if (sender.ActionId == 7) // Order - Available offline
+      if (sender.ActionId == (int)BookAction.ClickToOpen) // Order - Available offline
       {
         _eventAggregator.PublishOnCurrentThread(new BookEvent(SelectedBook));
       }
@@ -625,7 +625,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
       {
         SelectedBook.ViewDetails = false;
 
-        if (sender.ActionId == 2 || sender.ActionId == 3) // Order
+        if (sender.ActionId == (int)BookAction.DownloadBook || sender.ActionId == (int)BookAction.DownloadNewVersion) // Order
         {
           if (!string.IsNullOrEmpty(sender.parent))
           {
@@ -635,15 +635,15 @@ namespace FenvaRen.DA.Screens.AvailableBooks
 
           base.DownloadBook(SelectedBook);
         }
-        else if (sender.ActionId == 5) // Add to My Books
+        else if (sender.ActionId == (int)BookAction.FreeBook) // Add to My Books
         {
           FreeBook(SelectedBook);
         }
-        else if (sender.ActionId == 6) // Redeem code
+        else if (sender.ActionId == (int)BookAction.RedeemCode) // Redeem code
         {
           RedeemCode(SelectedBook);
         }
-        else if (sender.ActionId == 4) // BookDownloadAlreadyInProgress
+        else if (sender.ActionId == (int)BookAction.DownloadInProgress) // BookDownloadAlreadyInProgress
         {
           ErrorMessage = LanguageResources.BookDownloadAlreadyInProgress;
         }
@@ -687,7 +687,7 @@ namespace FenvaRen.DA.Screens.AvailableBooks
         else // User has the book and local copy is available => Navigate to Book
         {
           GoToBook(new book()
-            { bookId = bookParameter.Id, id = bookParameter.Id, title = bookParameter.Title, Action = LanguageResources.ClickToOpen, ActionId = 7 });
+            { bookId = bookParameter.Id, id = bookParameter.Id, title = bookParameter.Title, Action = LanguageResources.ClickToOpen, ActionId = (int)BookAction.ClickToOpen });
         }
       }
       else

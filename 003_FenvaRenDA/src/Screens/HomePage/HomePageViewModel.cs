@@ -21,7 +21,7 @@ namespace FenvaRen.DA.Screens.HomePage
         /// Zero-based index of the featured-book page currently shown; Previous and Next keep it
         /// within the pages that hold books.
         /// </summary>
-        int count = 0;
+        int featuredPageIndex = 0;
         private const int featuredBooksPartialCount = 6;
         private readonly IEventAggregator _eventAggregator;
         private BindableCollection<book> _featuredBooks;
@@ -125,7 +125,7 @@ namespace FenvaRen.DA.Screens.HomePage
                 // featured ones.
                 _featuredBooks = new BindableCollection<book>(availableBooksResult.Result.Books.Where(x => x.featured == true));
                 // A reload starts again at the first page, which the new list always has.
-                count = 0;
+                featuredPageIndex = 0;
                 MakeList();
             }
         }
@@ -147,7 +147,7 @@ namespace FenvaRen.DA.Screens.HomePage
         {
             // Wraps to the last page when stepping back from page zero: with 13 books the last
             // page is (13 - 1) / 6 = 2.
-            count = ((count - 1) * featuredBooksPartialCount) >= 0 ? count - 1 : ((FeaturedBooks.Count - 1) / featuredBooksPartialCount);
+            featuredPageIndex = ((featuredPageIndex - 1) * featuredBooksPartialCount) >= 0 ? featuredPageIndex - 1 : ((FeaturedBooks.Count - 1) / featuredBooksPartialCount);
             MakeList();
         }
 
@@ -155,7 +155,7 @@ namespace FenvaRen.DA.Screens.HomePage
         {
             // Wraps to page zero once the next page would start at or past the end: with 12 books,
             // page 1 moves to 0 because 2 * 6 is not below 12.
-            count = ((count + 1) * featuredBooksPartialCount) < FeaturedBooks.Count ? count + 1 : 0;
+            featuredPageIndex = ((featuredPageIndex + 1) * featuredBooksPartialCount) < FeaturedBooks.Count ? featuredPageIndex + 1 : 0;
             MakeList();
         }
 
@@ -163,21 +163,17 @@ namespace FenvaRen.DA.Screens.HomePage
         {
             // A new collection is assigned so the property setter raises change notification; the
             // last page may hold fewer than six books.
-            FeaturedBooksPartial = new BindableCollection<book>(_featuredBooks.Skip(count * featuredBooksPartialCount).Take(featuredBooksPartialCount));
+            FeaturedBooksPartial = new BindableCollection<book>(_featuredBooks.Skip(featuredPageIndex * featuredBooksPartialCount).Take(featuredBooksPartialCount));
         }
 
         public void GoToCategory(category category)
         {
-            var id = category.id;
-            var eventOb = new AvailableBooksEvent(new AvailableBookParameters { CategoryId = id });
-            _eventAggregator.PublishOnCurrentThread(eventOb);
+            _eventAggregator.PublishOnCurrentThread(new AvailableBooksEvent(new AvailableBookParameters { CategoryId = category.id }));
         }
 
         public void GoToProduct(book book)
         {
-            var id = book.id;
-            var eventOb = new AvailableBooksEvent(new AvailableBookParameters { ProductId = id });
-            _eventAggregator.PublishOnCurrentThread(eventOb);
+            _eventAggregator.PublishOnCurrentThread(new AvailableBooksEvent(new AvailableBookParameters { ProductId = book.id }));
         }
 
         public void OpenBannerUrl()

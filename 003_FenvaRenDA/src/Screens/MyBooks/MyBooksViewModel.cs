@@ -3,6 +3,7 @@ using FenvaRen.Core.MainCommon.API;
 using FenvaRen.Core.MainCommon.API.Objects;
 using FenvaRen.Core.MainCommon.Utilities;
 using FenvaRen.DA.BaseClasses;
+using FenvaRen.DA.Common;
 using FenvaRen.DA.Core.DAL;
 using FenvaRen.DA.Core.DAL.Models;
 using FenvaRen.DA.DataClasses;
@@ -409,7 +410,7 @@ namespace FenvaRen.DA.Screens.MyBooks
                 // An ActionId of 8 is the state this class treats as downloaded. Only such a
                 // selection publishes DownloadedBook_Selected; any other selection, or none,
                 // publishes Unselected.
-                if (_selectedBook != null && _selectedBook.ActionId == 8)
+                if (_selectedBook != null && _selectedBook.ActionId == (int)BookAction.OpenBook)
                 {
                     _eventAggregator.PublishOnCurrentThread(MyBooksEvent.DownloadedBook_Selected);
                 }
@@ -666,11 +667,11 @@ namespace FenvaRen.DA.Screens.MyBooks
 
             using (var myBookService = new MyBookService())
             {
-                var det = myBookService.GetBooks(getTypeEnum.AllItems);
+                var books = myBookService.GetBooks(getTypeEnum.AllItems);
                 // Downloaded is filtered here from the full list rather than by the service, then
                 // ordered by most recently read.
-                det = det.Where(b => b.IsDownloaded).ToList();
-                AllBooksForType = det.OrderByDescending(x => x.DateLastRead).ToList();
+                books = books.Where(b => b.IsDownloaded).ToList();
+                AllBooksForType = books.OrderByDescending(x => x.DateLastRead).ToList();
             }
 
             UpdatePagingData();
@@ -958,11 +959,11 @@ namespace FenvaRen.DA.Screens.MyBooks
                 // True only when the user has at least one book and every book is not downloaded
                 // yet has a last-read date. Without the Any check, All would return true for an
                 // empty list.
-                bool notDownloadedAndNotOpenedBook = userBooks.All(b => !b.IsDownloaded && b.DateLastRead.HasValue) && userBooks.Any();
+                bool allBooksReadAndNoneDownloaded = userBooks.All(b => !b.IsDownloaded && b.DateLastRead.HasValue) && userBooks.Any();
 
                 if (Books.Any())
                 {
-                    if ((ActiveGetTypeEnum == getTypeEnum.Downloaded || ActiveGetTypeEnum == getTypeEnum.NotRead) && notDownloadedAndNotOpenedBook)
+                    if ((ActiveGetTypeEnum == getTypeEnum.Downloaded || ActiveGetTypeEnum == getTypeEnum.NotRead) && allBooksReadAndNoneDownloaded)
                     {
                         NoBooksAvailablePageVisibility = Visibility.Visible;
                         // Assigning Books runs this method again through the setter, this time
@@ -976,7 +977,7 @@ namespace FenvaRen.DA.Screens.MyBooks
                         || ActiveGetTypeEnum == getTypeEnum.NotRead
                         || ActiveGetTypeEnum == getTypeEnum.RecentlyRead
                         || ActiveGetTypeEnum == getTypeEnum.RecentlyAdded)
-                        && notDownloadedAndNotOpenedBook)
+                        && allBooksReadAndNoneDownloaded)
                     {
                         NoBooksAvailablePageVisibility = Visibility.Visible;
                     }
@@ -1014,7 +1015,7 @@ namespace FenvaRen.DA.Screens.MyBooks
         /// </summary>
         public void RemoveFromMyBooks()
         {
-            if (SelectedBook != null && SelectedBook.ActionId == 8)
+            if (SelectedBook != null && SelectedBook.ActionId == (int)BookAction.OpenBook)
             {
                 var setValues = new Dictionary<string, object>
 				{
@@ -1073,14 +1074,14 @@ namespace FenvaRen.DA.Screens.MyBooks
         public async void OpenBook(book sender)
         {
             ErrorMessage = string.Empty;
-            var sampleBook = new BookParameter(sender.bookId.Value, sender.id, sender.title, true);
+            var bookParameter = new BookParameter(sender.bookId.Value, sender.id, sender.title, true);
             // ActionId 8 opens the book directly. ActionId 4 reports that a download is already in
             // progress. Any other value downloads the book when online.
-            if (sender.ActionId == 8)
+            if (sender.ActionId == (int)BookAction.OpenBook)
             {
-                _eventAggregator.PublishOnCurrentThread(new BookEvent(sampleBook));
+                _eventAggregator.PublishOnCurrentThread(new BookEvent(bookParameter));
             }
-            else if (sender.ActionId == 4)
+            else if (sender.ActionId == (int)BookAction.DownloadInProgress)
             {
                 this.ErrorMessage = this.LanguageResources.BookDownloadAlreadyInProgress;
             }
@@ -1090,9 +1091,9 @@ namespace FenvaRen.DA.Screens.MyBooks
                 {
                     // int.Parse throws if parent is not numeric; an empty or null parent is
                     // skipped.
-                    sampleBook.ParentId = int.Parse(sender.parent);
+                    bookParameter.ParentId = int.Parse(sender.parent);
                 }
-                this.DownloadBook (sampleBook, false, null, default(CancellationToken));
+                this.DownloadBook (bookParameter, false, null, default(CancellationToken));
             }
             else
             {
@@ -1201,7 +1202,7 @@ namespace FenvaRen.DA.Screens.MyBooks
             if (_baseDialogViewModel == null)
             {
                 _baseDialogViewModel = new BaseDialogViewModel(_eventAggregator, _windowManager);
-                _baseDialogViewModel.PublishEvents = new ActionBeforeShow(PublishBookEvent);
+                _baseDialogViewModel.PublishEvents = PublishBookEvent;
             }
 
             _redeemCodePopupDialog = _baseDialogViewModel.ShowDialogWindow(_redeemCodePopupDialog, new NavigateFromLoginToScreenEvent("RedeemCode", SelectedBookForRedeemCode));
