@@ -300,20 +300,20 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                                 accountFromDb.LastSync = DateTime.UtcNow;
                                 _daDbContext.Accounts.Add(accountFromDb);
 
-                                EPubPopupSetting userPopupSettings = Mapper.Map<popupSettings, EPubPopupSetting>(content.Result.PopupSettings);
-                                EPubPopupSetting userIdPopupSettings = _daDbContext.EPubPopupSettings.FirstOrDefault(x => x.AccountId == userPopupSettings.AccountId);
+                                EPubPopupSetting downloadedPopupSettings = Mapper.Map<popupSettings, EPubPopupSetting>(content.Result.PopupSettings);
+                                EPubPopupSetting storedPopupSettings = _daDbContext.EPubPopupSettings.FirstOrDefault(x => x.AccountId == downloadedPopupSettings.AccountId);
 
-                                if (userIdPopupSettings == null)
+                                if (storedPopupSettings == null)
                                 {
-                                    _daDbContext.EPubPopupSettings.Add(userPopupSettings);
+                                    _daDbContext.EPubPopupSettings.Add(downloadedPopupSettings);
                                 }
                                 else
                                 {
-                                    userIdPopupSettings.Height = userPopupSettings.Height;
-                                    userIdPopupSettings.Left = userPopupSettings.Left;
-                                    userIdPopupSettings.Top = userPopupSettings.Top;
-                                    userIdPopupSettings.Timestamp = userPopupSettings.Timestamp;
-                                    userIdPopupSettings.Width = userPopupSettings.Width;
+                                    storedPopupSettings.Height = downloadedPopupSettings.Height;
+                                    storedPopupSettings.Left = downloadedPopupSettings.Left;
+                                    storedPopupSettings.Top = downloadedPopupSettings.Top;
+                                    storedPopupSettings.Timestamp = downloadedPopupSettings.Timestamp;
+                                    storedPopupSettings.Width = downloadedPopupSettings.Width;
                                 }
 
                                 BookHelpers bookHelpers = new BookHelpers();
@@ -370,7 +370,7 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
                             _baseDialogViewModel = new BaseDialogViewModel(_eventAggregator, _windowManager);
                             _baseDialogViewModel.PublishEvents = PublishRedeemCodeEvent;
                         }
-                        _redeemCodePopupDialog = _baseDialogViewModel.ShowDialogWindow<RedeemCodeViewModel>(_redeemCodePopupDialog) as RedeemCodeViewModel;
+                        _redeemCodePopupDialog = _baseDialogViewModel.ShowDialogWindow<RedeemCodeViewModel>(_redeemCodePopupDialog);
                     }
                 }
                 else if (NavigateTo == "MyBooks")

@@ -136,8 +136,8 @@ namespace FenvaRen.DA.Screens.PopUpDialogs
         }
 
         [ImportingConstructor]
-        public RedeemCodeViewModel(IEventAggregator events, IWindowManager window)
-            : base(events, window)
+        public RedeemCodeViewModel(IEventAggregator events, IWindowManager windowManager)
+            : base(events, windowManager)
         {
             InitializeTitleAndParams();
             CodeValidationVisibility = Visibility.Hidden;
