@@ -46,7 +46,7 @@ namespace FenvaRen.DA.BaseClasses
             _eventAggregator = eventAggregator;
         }
 
-        internal async Task DownloadBook(Events.BookParameter book, bool addBookToMyBooks = true, string redeemCode = null, CancellationToken cts = default(CancellationToken))
+        internal async Task DownloadBook(Events.BookParameter book, bool addBookToMyBooks = true, string redeemCode = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             _eventAggregator.PublishOnCurrentThread(new IsWindowEnabledEvent(false));
 
@@ -77,11 +77,11 @@ namespace FenvaRen.DA.BaseClasses
                 canDownload = result.IsSuccess;
             }
             // Cancellation is only checked here; once the helper starts, the token is passed on.
-            if (canDownload && !cts.IsCancellationRequested)
+            if (canDownload && !cancellationToken.IsCancellationRequested)
             {
                 LoggerDA.LogMessage($"wait DownloadBookHelper.DownloadBook START {book.Id}");
 
-                await DownloadBookHelper.DownloadBook(_eventAggregator, userId, App.CurrentUser.UserInfo.AccessToken, book.ProductId, book.Id, addBookToMyBooks, redeemCode, cts, book.ParentId);
+                await DownloadBookHelper.DownloadBook(_eventAggregator, userId, App.CurrentUser.UserInfo.AccessToken, book.ProductId, book.Id, addBookToMyBooks, redeemCode, cancellationToken, book.ParentId);
 
                 LoggerDA.LogMessage($"wait DownloadBookHelper.DownloadBook END {book.Id}");
             }

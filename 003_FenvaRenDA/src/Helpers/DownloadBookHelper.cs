@@ -26,7 +26,7 @@ namespace FenvaRen.DA.Helpers
     public class DownloadBookHelper
     {
         public static async Task DownloadBook(IEventAggregator eventAggregator, int userId, string accessToken, int productId, int bookId,
-            bool addToMyBooks = true, string code = null, CancellationToken cts = new CancellationToken(), int parentId = 0)
+            bool addToMyBooks = true, string code = null, CancellationToken cancellationToken = new CancellationToken(), int parentId = 0)
         {
             var zippedfilePath = string.Empty;
             var extractedFileDirectoryPath = string.Empty;
@@ -38,7 +38,7 @@ namespace FenvaRen.DA.Helpers
             try
             {
                 // A cancel before the request starts avoids the download altogether.
-                if (cts.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     errorMessage = "Canceled";
                 }
@@ -57,7 +57,7 @@ namespace FenvaRen.DA.Helpers
 
                         // Cancellation is checked again after the slow download and extract,
                         // before any database work starts.
-                        if (cts.IsCancellationRequested)
+                        if (cancellationToken.IsCancellationRequested)
                         {
                             errorMessage = "Canceled";
                         }
@@ -167,7 +167,7 @@ namespace FenvaRen.DA.Helpers
                                         }
                                     }
 
-                                    if (cts.IsCancellationRequested)
+                                    if (cancellationToken.IsCancellationRequested)
                                     {
                                         errorMessage = "Canceled";
                                     }
@@ -197,7 +197,7 @@ namespace FenvaRen.DA.Helpers
 
                 // The zip is kept after a failure or cancel so that the undo step decides whether
                 // to delete it.
-                if (isSuccessfullyDownloaded && !cts.IsCancellationRequested)
+                if (isSuccessfullyDownloaded && !cancellationToken.IsCancellationRequested)
                 {
                     DeleteZip(zippedfilePath);
                 }
@@ -214,7 +214,7 @@ namespace FenvaRen.DA.Helpers
             // (false, false) undoes the purchase, and so does saved but cancelled afterwards
             // (true, true). Failed because of a cancel (false, true) and a clean success (true,
             // false) skip it.
-            if (!((isSuccessfullyDownloaded || cts.IsCancellationRequested) && (!isSuccessfullyDownloaded || !cts.IsCancellationRequested)))
+            if (!((isSuccessfullyDownloaded || cancellationToken.IsCancellationRequested) && (!isSuccessfullyDownloaded || !cancellationToken.IsCancellationRequested)))
             {
                 await UndoAddToMyBooksAndDownload(eventAggregator, addToMyBooks, userId,
                     accessToken, productId, bookId, code,
